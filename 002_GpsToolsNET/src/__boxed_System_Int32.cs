@@ -1,0 +1,7 @@
+/// <summary>
+/// Mutable holder for an int, so the value can be shared and changed by reference.
+/// </summary>
+class __boxed_System_Int32
+{
+    public int gn;
+}

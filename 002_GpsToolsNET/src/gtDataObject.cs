@@ -1,0 +1,36 @@
+using System;
+
+namespace GpsToolsNET
+{
+    /// <summary>
+    /// gtDataObject
+    /// </summary>
+    internal class gtDataObject : gtObject
+    {
+        #region Instance Variables
+        private unsafe void* m_data;
+        private Int32 m_len;
+        #endregion
+
+        #region Instance Methods
+        public unsafe void* GetData()
+        {
+            return m_data;
+        }
+
+        public Int32 GetLen()
+        {
+            return m_len;
+        }
+
+        /// <summary>
+        /// An empty data object holds a null pointer and a zero length.
+        /// </summary>
+        private unsafe void m_init()
+        {
+            m_data = null;
+            m_len = 0;
+        }
+        #endregion
+    }
+}

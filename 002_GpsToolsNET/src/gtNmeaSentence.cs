@@ -1,0 +1,685 @@
+using System;
+using System.Collections.Generic;
+
+namespace GpsToolsNET
+{
+    /// <summary>
+    /// gtNmeaSentence
+    /// </summary>
+    internal partial class gtNmeaSentence : gtObject
+    {
+        #region Instance Variables
+
+        /// <summary>
+        /// Full sentence text as last set. Fields are parsed from it lazily and cached in m_fields.
+        /// </summary>
+        private gtString m_sentence;
+        private gtString m_sentence_crlf;
+        private gtLinkedList m_fields;
+        private int m_fields_count;
+        /// <summary>
+        /// Set when a field is changed after parsing, so the stored sentence text no longer matches
+        /// m_fields.
+        /// </summary>
+        private bool m_sentence_dirty;
+        private gtString m_cmd_str;
+        private gtString m_full_cmd_str;
+        /// <summary>
+        /// False means m_fields is stale and must be rebuilt from m_sentence before any field
+        /// access.
+        /// </summary>
+        private bool m_fields_populated;
+
+        #endregion
+
+        #region Class Methods        
+
+        #endregion
+
+        #region Instance Methods
+
+        #region Initialization
+
+        /// <summary>
+        /// Releases every owned string reference and empties the field list. A string is destroyed
+        /// only when its reference count reaches zero, because callers may still hold references
+        /// obtained from the getters.
+        /// </summary>
+        public override void Close()
+        {
+            m_clear_err();
+            if (m_sentence != null)
+            {
+                if (m_sentence.ReleaseObject() == 0)
+                {
+                    m_sentence.__dtor();
+                }
+                m_sentence = null;
+            }
+
+            if (m_sentence_crlf != null)
+            {
+                if (m_sentence_crlf.ReleaseObject() == 0)
+                {
+                    m_sentence_crlf.__dtor();
+                }
+                m_sentence_crlf = null;
+            }
+
+            if (m_cmd_str != null)
+            {
+                if (m_cmd_str.ReleaseObject() == 0)
+                {
+                    m_cmd_str.__dtor();
+                }
+                m_cmd_str = null;
+            }
+
+
+            if (m_full_cmd_str != null)
+            {
+                if (m_full_cmd_str.ReleaseObject() == 0)
+                {
+                    m_full_cmd_str.__dtor();
+                }
+                m_full_cmd_str = null;
+            }
+
+            m_fields_count = 0;
+            m_sentence_dirty = false;
+            // An empty sentence has nothing to parse, so the (empty) field list counts as
+            // populated.
+            m_fields_populated = true;
+            m_fields.Close();
+        }
+        #endregion
+        #region Getters and Setters
+
+        public gtString GetSentence()
+        {
+            return GetSentence(false);
+        }
+
+        /// <summary>
+        /// Wraps the raw characters in a temporary string, then drops this method's own reference.
+        /// SetSentence takes its own reference when it keeps the string.
+        /// </summary>
+        public unsafe void SetSentence(sbyte* sentence)
+        {
+            m_clear_err();
+            gtString str = new gtString(sentence);
+            this.SetSentence(str);
+            if (str != null)
+            {
+                if (str.ReleaseObject() == 0)
+                {
+                    str.__dtor();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sentences shorter than 6 characters are rejected silently and leave the object cleared
+        /// by Close. The command substrings below need at least that many characters.
+        /// </summary>
+        public void SetSentence(gtString sentence)
+        {
+            m_clear_err();
+            // Clearing first also resets m_fields_count, so the comma count below starts from
+            // zero.
+            this.Close();
+            if ((sentence != null) && (sentence.Len() >= 6))
+            {
+                // Takes a reference before storing, because the caller keeps and releases its own
+                // reference.
+                sentence.AddReference();
+                if (m_sentence != null)
+                {
+                    if (m_sentence.ReleaseObject() == 0)
+                    {
+                        m_sentence.__dtor();
+                    }
+                    m_sentence = null;
+                }
+                m_sentence = sentence;
+                // Characters 3..5 hold the sentence type after the leading '$' and the
+                // two-character talker id. For example, "$GPGGA,..." gives "GGA" here and "GPGGA"
+                // below.
+                m_cmd_str = m_sentence.Mid(3, 3);
+                m_full_cmd_str = m_sentence.Mid(1, 5);
+                {
+                    int len = m_sentence.Len();
+                    int i;
+                    i = 0;
+                    // Counts commas only, so the count equals the highest field index when field 0
+                    // is the command. For example, "$GPGGA,1,2" counts 2.
+                    if (i < len) do
+                    {
+                        if (m_sentence.GetChar(i) == ',')
+                        {
+                            m_fields_count++;
+                        }
+                        i = (int)(i + 1);
+                    }
+                    while (i < len);
+                }
+
+                m_fields.Close();
+                // Fields are split from the text on first use rather than here.
+                m_fields_populated = false;
+            }
+        }
+
+        /// <summary>
+        /// Formats the value with the given number of decimals, then releases the temporary string
+        /// once SetField holds its own reference.
+        /// </summary>
+        public void SetField(int inx, double v, int decimals)
+        {
+            gtString str = new gtString(v, decimals);
+            SetField(inx, str);
+            if (str != null)
+            {
+                if (str.ReleaseObject() == 0)
+                {
+                    str.__dtor();
+                }
+            }
+        }
+
+        public void SetField(int inx, int v)
+        {
+            gtString str = new gtString(v);
+            SetField(inx, str);
+            if (str != null)
+            {
+                if (str.ReleaseObject() == 0)
+                {
+                    str.__dtor();
+                }
+            }
+        }
+
+        public unsafe void SetField(int inx, sbyte* field)
+        {
+            gtString str = new gtString(field);
+            SetField(inx, str);
+            if (str != null)
+            {
+                if (str.ReleaseObject() == 0)
+                {
+                    str.__dtor();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Populates from the current sentence first, so fields that are not replaced keep their
+        /// parsed values. The string's handle becomes its index, and an existing field at that
+        /// index is removed before insert, so each index holds at most one field.
+        /// </summary>
+        public void SetField(int inx, gtString field)
+        {
+            m_clear_err();
+            this.m_populate_fields();
+            field.SetHandle(inx);
+            if (m_fields.Exists(inx))
+            {
+                m_fields.Remove(inx);
+            }
+            m_fields.Insert((gtObject)field);
+            // Setting an index past the last one raises the count to that index. Gaps between the
+            // two stay empty.
+            m_fields_count = (m_fields_count > inx) ? m_fields_count : inx;
+            m_sentence_dirty = true;
+        }
+
+        /// <summary>
+        /// Truncated to Int16. Counts beyond 32767 wrap.
+        /// </summary>
+        public Int16 GetCount()
+        {
+            this.m_clear_err();
+            return (Int16)m_fields_count;
+        }
+
+        /// <summary>
+        /// Adds a reference that the caller must release. Returns null when no sentence is set.
+        /// </summary>
+        public gtString GetCmdStr()
+        {
+            this.m_clear_err();
+            if (m_cmd_str != null)
+            {
+                m_cmd_str.AddReference();
+            }
+            return m_cmd_str;
+        }
+
+        public unsafe void SetCmdStr(sbyte* cmd)
+        {
+            gtString str = new gtString(cmd);
+            SetCmdStr(str);
+            if (str != null)
+            {
+                if (str.ReleaseObject() == 0)
+                {
+                    str.__dtor();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the talker plus type, such as "GPGGA". Adds a reference that the caller must
+        /// release.
+        /// </summary>
+        public gtString GetFullCmdStr()
+        {
+            this.m_clear_err();
+            if (m_full_cmd_str != null)
+            {
+                m_full_cmd_str.AddReference();
+            }
+            return m_full_cmd_str;
+        }
+
+        /// <summary>
+        /// Splits an NMEA ddmm.mmmm value. The fractional minutes are returned as seconds. For
+        /// example, 4807.038 gives 48 degrees, 7 minutes and about 2.28 seconds. A null string
+        /// yields all zeros.
+        /// </summary>
+        public static void ParseDDMM(gtString nmea_str, ref Int16 degrees, ref Int16 minutes, ref double seconds)
+        {
+            double raw;
+            int intpart;
+            Int16 s_min;
+            Int16 s_deg;
+            double s_sec;
+            s_deg = 0;
+            s_min = 0;
+            s_sec = 0.0;
+            if (nmea_str != null)
+            {
+                raw = nmea_str.ToDouble();
+                intpart = (int)raw;
+                // The last two integer digits are minutes and the rest are degrees. This holds for
+                // longitudes too, since dddmm gives 3 degree digits.
+                s_min = (Int16)(intpart % 100);
+                s_deg = (Int16)((intpart - s_min) / 100);
+                s_sec = (raw - intpart) * 60.0;
+            }
+            degrees = s_deg;
+            minutes = s_min;
+            seconds = s_sec;
+        }
+        #endregion
+
+        private void m_init()
+        {
+            m_sentence = null;
+            m_sentence_crlf = null;
+            m_fields = new gtLinkedList();
+            m_cmd_str = null;
+            m_full_cmd_str = null;
+            m_fields_count = 0;
+            m_sentence_dirty = false;
+            m_fields_populated = true;
+        }
+
+
+        #endregion
+    }
+
+    /// <summary>
+    /// gtTimeSpan
+    /// </summary>
+    internal class gtTimeSpan : gtObject
+    {
+        #region Instance Variables
+        private TimeSpan m_time_span;
+        #endregion
+
+        #region Class Methods
+        #endregion
+
+        #region Instance Methods
+
+        /// <summary>
+        /// Component getters return the part within the next unit. The Total getters return the
+        /// whole span truncated to Int32.
+        /// </summary>
+        public Int32 GetHours()
+        {
+            return m_time_span.Hours;
+        }
+
+        public Int32 GetMinutes()
+        {
+            return m_time_span.Minutes;
+        }
+
+        public Int32 GetSeconds()
+        {
+            return m_time_span.Seconds;
+        }
+
+        public Int32 GetMiliseconds()
+        {
+            return m_time_span.Milliseconds;
+        }
+
+        public Int32 GetTotalDays()
+        {
+            return (Int32)(m_time_span.TotalDays);
+        }
+
+        public Int32 GetTotalHours()
+        {
+            return (Int32)(m_time_span.TotalHours);
+        }
+
+        public Int32 GetTotalMinutes()
+        {
+            return (Int32)(m_time_span.TotalMinutes);
+        }
+
+        public Int32 GetTotalSeconds()
+        {
+            return (Int32)(m_time_span.TotalSeconds);
+        }
+
+        public TimeSpan GetTimeSpanNET()
+        {
+            return m_time_span;
+        }
+
+        private void m_init()
+        {
+        }
+        #endregion
+    }
+
+    /// <summary>
+    /// gtDateTime
+    /// </summary>
+    internal partial class gtDateTime : gtObject
+    {
+        #region Instance Variables
+
+        private DateTime m_date_time;
+
+        private static long m_first_tick = 0;
+
+        /// <summary>
+        /// A null span returns an unchanged copy, never this instance. The result is always a new
+        /// object.
+        /// </summary>
+        public gtDateTime Add(gtTimeSpan time_span)
+        {
+            if (time_span == null)
+            {
+                return new gtDateTime(this);
+            }
+            DateTime l;
+            TimeSpan r = time_span.GetTimeSpanNET();
+            TimeSpan temp0 = r;
+            l = this.m_date_time.Add(temp0);
+            DateTime temp1 = l;
+            return new gtDateTime(temp1);
+        }
+
+        public gtDateTime Substract(gtTimeSpan time_span)
+        {
+            if (time_span == null)
+            {
+                return new gtDateTime(this);
+            }
+            DateTime l;
+            TimeSpan r = time_span.GetTimeSpanNET();
+            TimeSpan temp0 = r;
+            l = this.m_date_time.Subtract(temp0);
+            DateTime temp1 = l;
+            return new gtDateTime(temp1);
+        }
+
+        public gtString ToString(Int32 frm)
+        {
+            return null;
+        }
+
+        public Int32 GetYear()
+        {
+            return this.m_date_time.Year;
+        }
+
+        public Int32 GetMonth()
+        {
+            return this.m_date_time.Month;
+        }
+
+        public Int32 GetDay()
+        {
+            return this.m_date_time.Day;
+        }
+
+        public Int32 GetHour()
+        {
+            return m_date_time.Hour;
+        }
+
+        public Int32 GetMinute()
+        {
+            return m_date_time.Minute;
+        }
+
+        public Int32 GetSecond()
+        {
+            return m_date_time.Second;
+        }
+
+        public Int32 GetMilisecond()
+        {
+            return m_date_time.Millisecond;
+        }
+
+        #endregion
+
+        #region Class Methods
+
+        public static gtDateTime Now()
+        {
+            DateTime l = DateTime.Now;
+            DateTime temp0 = l;
+            return new gtDateTime(temp0);
+        }
+
+        public static gtDateTime UTC()
+        {
+            DateTime l = DateTime.UtcNow;
+            DateTime temp0 = l;
+            return new gtDateTime(temp0);
+        }
+
+        /// <summary>
+        /// Positive when last is after first. Fractional seconds are truncated toward zero. Returns
+        /// 0 if either argument is null.
+        /// </summary>
+        public static Int32 DiffSeconds(gtDateTime first, gtDateTime last)
+        {
+            if ((first != null) && (last != null))
+            {
+                TimeSpan l;
+                TimeSpan r = last.m_date_time.Subtract(first.m_date_time);
+                TimeSpan temp0;
+                TimeSpan temp1 = r;
+                temp0 = temp1;
+                l = temp0;
+                return (Int32)l.TotalSeconds;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Milliseconds since the first call, which returns 0 and sets the base. The UInt32 cast
+        /// wraps after about 49.7 days. The static base is set without locking.
+        /// </summary>
+        public static UInt32 Ticks()
+        {
+            DateTime l, r;
+            if (m_first_tick == 0)
+            {
+                r = DateTime.Now;
+                DateTime temp0 = r;
+                m_first_tick = temp0.Ticks;
+            }
+            l = DateTime.Now;
+            DateTime temp1 = l;
+            return (UInt32)((temp1.Ticks - m_first_tick) / 10000);
+        }
+
+        public DateTime GetDateTimeNET()
+        {
+            return m_date_time;
+        }
+        #endregion
+
+        private void m_init()
+        {
+        }
+
+        /// <summary>
+        /// date is NMEA ddmmyy and time is hhmmss.sss. For example, 230394 with 123519.5 gives 23
+        /// Mar 1994 12:35:19.500.
+        /// </summary>
+        private void m_set_date_time(gtString date, gtString time)
+        {
+            Int32 year = 1;
+            double dtime;
+            Int32 hour, minute, sec, msec;
+            double Sec;
+
+            Int32 month = 1;
+            Int32 day = 1;
+
+            if (date != null)
+            {
+                Int32 _date = date.ToInt();
+                day = _date / 10000;
+                month = (_date / 100) % 100;
+                year = (_date) % 100;
+                // Two-digit years 00-79 map to 2000-2079, and 80-99 map to 1980-1999.
+                if (year < 80)
+                {
+                    year += 2000;
+                }
+                else
+                {
+                    year += 1900;
+                }
+            }
+
+            hour = minute = sec = msec = 0;
+
+            if (time != null)
+            {
+                dtime = time.ToDouble();
+
+                hour = (Int32)(dtime * 0.0001);
+                minute = ((Int32)(dtime * 0.01)) % 100;
+                Sec = dtime - hour * 10000 - minute * 100;
+                sec = (Int32)Sec;
+                // The small bias keeps a fraction like .5, stored as .49999..., from truncating to
+                // 499 ms.
+                msec = (Int32)(((Sec - sec) * 1000) + 5E-06);
+            }
+            DateTime t;
+            // Out-of-range parts, such as a zero or missing day or month, throw here. They fall
+            // back to a fixed marker date instead of propagating.
+            try
+            {
+                DateTime temp = default(DateTime);
+                temp = new DateTime(year, month, day, hour, minute, sec, msec);
+                ref DateTime temp0 = ref this.m_date_time;
+                temp0 = temp;
+            }
+            catch
+            {
+                t = default(DateTime);
+                t = new DateTime(1, 1, 1, 1, 1, 1, 1);
+                ref DateTime temp1 = ref this.m_date_time;
+                temp1 = t;
+            }
+        }
+    }
+
+    /// <summary>
+    /// gtGpsFix
+    /// </summary>
+    internal class gtGpsFix : gtObject
+    {
+        #region Instance Variables
+        private double m_UTC;
+        private Int32 m_FixType;
+
+        private gtPosition m_pPosition;
+        private gtDateTime m_pDate;
+
+        #endregion
+
+        #region Class Methods
+
+        #endregion
+
+        #region Instance Methods
+
+        /// <summary>
+        /// Shares the stored date object and adds a reference. Callers must release it and not
+        /// modify it.
+        /// </summary>
+        public gtDateTime GetUTC()
+        {
+            m_clear_err();
+            if (m_pDate != null)
+            {
+                m_pDate.AddReference();
+            }
+            return m_pDate;
+        }
+
+        public Int32 GetFixType()
+        {
+            m_clear_err();
+            return m_FixType;
+        }
+
+        /// <summary>
+        /// Returns an independent copy, so callers may change it freely. GetPositionNoCopy shares
+        /// the stored instance instead.
+        /// </summary>
+        public gtPosition GetPosition()
+        {
+            m_clear_err();
+            gtPosition temp0;
+            if (m_pPosition != null)
+            {
+                temp0 = m_pPosition.Copy();
+            }
+            else
+            {
+                temp0 = null;
+            }
+            return temp0;
+        }
+
+        public gtPosition GetPositionNoCopy()
+        {
+            m_clear_err();
+            if (m_pPosition != null)
+            {
+                m_pPosition.AddReference();
+            }
+            return m_pPosition;
+        }
+        #endregion
+    }
+}
