@@ -13,6 +13,7 @@ namespace GpsToolsNET
 		public bool	ValidFix	{get{bool __gpstools_tmp__rval = m_pComStatus.GetValidFix();m_check_err();return __gpstools_tmp__rval;} }
 
 		internal  ComStatus( gtComStatus src ) {	m_pComStatus = src;	}
+		private void m_check_err() { m_pComStatus.RaiseErr(); }
 		
 	}
 }

@@ -30,6 +30,7 @@ namespace GpsToolsNET
 			m_pCustomDatum = new gtCustomDatum() ;
 		}
 		internal gtCustomDatum GetGtCustomDatum() { return m_pCustomDatum;}
+		private void m_check_error() { m_pCustomDatum.RaiseErr(); }
 	
 }
 }

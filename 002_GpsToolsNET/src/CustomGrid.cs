@@ -47,6 +47,7 @@ namespace GpsToolsNET
 			m_pCustomGrid = new gtCustomGrid() ;
 		}
 		internal gtCustomGrid GetGtCustomGrid() { return m_pCustomGrid;}
+		private void m_check_error() { m_pCustomGrid.RaiseErr(); }
 
 }
 }

@@ -79,12 +79,42 @@ internal class Module
 	public static extern bool CloseHandleXP(int handle);
 
 	/// <summary>
-	/// Declared without a body, so the implementation must be supplied by the runtime or a linked
-	/// native image; it frees memory allocated on the native side, such as an error description.
+	/// The C library's free: it frees memory allocated on the native side, such as an error
+	/// description.
 	/// </summary>
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("libc", EntryPoint = "free")]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void delete(void* p0);
+
+	[DllImport("libc", EntryPoint = "malloc")]
+	private static extern IntPtr malloc(UIntPtr size);
+
+	/// <summary>
+	/// Allocates native memory that delete frees; the address is handed out as a whole number.
+	/// </summary>
+	public static long @new(uint size)
+	{
+		return (long)malloc((UIntPtr)size);
+	}
+
+	/// <summary>
+	/// The last handle given out by gtHandle.CreateNewHandle.
+	/// </summary>
+	public static int bl;
+
+	public const double gtTrigAngle_HalfPi = 1.5707963267948966;
+	public const double gtTrigAngle_2Pi = 6.283185307179586;
+	public const double gtBearingAngle_To_Degrees = 57.29577951308232;
+
+	public const string ERRMSG_INVALID_ARGUMENT = "Invalid argument.";
+	public const string ERRMSG_INVALID_LATITUDE = "Invalid latitude.";
+	public const string ERRMSG_DEGREES_BETWEEN_0_AND_90 = "Degrees must be between 0 and 90.";
+	public const string ERRMSG_INVALID_ZONE = "Invalid zone.";
+	public const string ERRMSG_UNKNOWN_DATUM = "Unknown datum.";
+	public const string ERRMSG_COM_PORT_DOES_NOT_EXIST = "The COM port does not exist.";
+	public const string ERRMSG_COM_PORT_IN_USE = "The COM port is in use.";
+	public const string ERRMSG_COULD_NOT_OPEN_COM_PORT = "Could not open the COM port.";
+	public const string ERRMSG_LICENSE_NOT_VALID = "No valid licence key.";
 
 	public static double gt_atan2(double a, double b) { return Math.Atan2(a, b); }
 	public static double gt_cos(double a) { return Math.Cos(a); }

@@ -1,5 +1,6 @@
 namespace GpsToolsNET
 {
+    using System;
     using System.Runtime.InteropServices;
     using System.Threading;
 
@@ -17,6 +18,44 @@ namespace GpsToolsNET
         /// called once.
         /// </summary>
         private static gtCriticalSection m_cs;
+
+        /// <summary>
+        /// A new object takes a new handle and holds one reference, which its creator releases.
+        /// </summary>
+        public gtObject()
+        {
+            InitLock();
+            this.m_handle = gtHandle.CreateNewHandle();
+            this.m_refcnt = 1;
+        }
+
+        public virtual void __dtor()
+        {
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Replaces the last error; the text is copied to native memory that m_clear_err frees.
+        /// </summary>
+        protected unsafe void m_set_err(int num, string text)
+        {
+            m_clear_err();
+            m_err_num = num;
+            if (text != null)
+                m_err_desc = new gtString(text).CharString();
+        }
+
+        /// <summary>
+        /// Takes over the error of src, or clears this one when src has none. Returns the number.
+        /// </summary>
+        protected unsafe int m_copy_err(gtObject src)
+        {
+            if (src == null || src.GetErrNum() == 0)
+                m_clear_err();
+            else
+                m_set_err(src.GetErrNum(), (src.GetErrDesc() != null) ? new string(src.GetErrDesc()) : null);
+            return m_err_num;
+        }
 
         public virtual void Close()
         {

@@ -18,6 +18,23 @@ namespace GpsToolsNET
         private double m_rot_z;
         private double m_scale;
 
+        public gtCustomDatum()
+        {
+        }
+
+        public gtCustomDatum(gtCustomDatum src)
+        {
+            this.m_semi_major_axis = src.m_semi_major_axis;
+            this.m_e2 = src.m_e2;
+            this.m_delta_x = src.m_delta_x;
+            this.m_delta_y = src.m_delta_y;
+            this.m_delta_z = src.m_delta_z;
+            this.m_rot_x = src.m_rot_x;
+            this.m_rot_y = src.m_rot_y;
+            this.m_rot_z = src.m_rot_z;
+            this.m_scale = src.m_scale;
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public bool Compare(gtCustomDatum v)
         {

@@ -19,6 +19,31 @@ namespace GpsToolsNET
 
 
         /// <summary>
+        /// A new grid refers to WGS 84 (datum 1) until another datum is set.
+        /// </summary>
+        public gtCustomGrid()
+        {
+            m_datum_inx = 1;
+        }
+
+        /// <summary>
+        /// Copies the parameters and builds its own copy of the custom datum.
+        /// </summary>
+        public gtCustomGrid(gtCustomGrid src)
+        {
+            m_datum_inx = src.m_datum_inx;
+            m_custom_datum = (src.m_custom_datum != null) ? new gtCustomDatum(src.m_custom_datum) : null;
+            m_algorithm = src.m_algorithm;
+            m_false_easting = src.m_false_easting;
+            m_false_northing = src.m_false_northing;
+            m_longitude_of_origin = src.m_longitude_of_origin;
+            m_latitude_of_origin = src.m_latitude_of_origin;
+            m_scale_factor = src.m_scale_factor;
+            m_latitude_sp1 = src.m_latitude_sp1;
+            m_latitude_sp2 = src.m_latitude_sp2;
+        }
+
+        /// <summary>
         /// Returns true only when every projection parameter matches exactly and the datums agree.
         /// Doubles are compared with ==, so values that differ only by rounding count as different.
         /// </summary>

@@ -12,6 +12,11 @@ namespace GpsToolsNET
         private Int32 m_len;
         #endregion
 
+        public gtDataObject()
+        {
+            m_init();
+        }
+
         #region Instance Methods
         public unsafe void* GetData()
         {

@@ -25,6 +25,15 @@ namespace GpsToolsNET
 			return m_err_desc;
 		}
 
+		/// <summary>
+		/// Raises the last error the way every public call reports one: "[number] text".
+		/// </summary>
+		public void RaiseErr()
+		{
+			if(m_err_num != 0)
+				throw new System.Exception("[" + m_err_num + "] " + (m_err_desc != null ? new string(m_err_desc) : ""));
+		}
+
 		protected void m_clear_err()
 		{
 			m_err_num = 0;

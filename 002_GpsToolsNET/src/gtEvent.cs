@@ -15,6 +15,11 @@ namespace GpsToolsNET
         Int32 m_source;
         Int32 m_type;
 
+        public gtEvent()
+        {
+            m_init();
+        }
+
         /// <summary>
         /// Manual reset: once Set, the event stays signalled for every waiter until Reset.
         /// </summary>

@@ -17,6 +17,11 @@ namespace GpsToolsNET
 
         #endregion
 
+        public gtFifoList()
+        {
+            m_linked_list = new gtLinkedList();
+        }
+
         #region Instance Methods
 
         public override void Close()

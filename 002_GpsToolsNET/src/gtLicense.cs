@@ -17,6 +17,17 @@ namespace GpsToolsNET
 
         #region Instance Methods
         /// <summary>
+        /// No key is known to this build, so every key is refused with the licence error.
+        /// </summary>
+        public bool LicenseKey(gtString key)
+        {
+            m_clear_err();
+            m_license_key_valid = false;
+            m_set_err(10005, Module.ERRMSG_LICENSE_NOT_VALID);
+            return m_license_key_valid;
+        }
+
+        /// <summary>
         /// Maps 0-9, A-Z and a-z onto 0..61, adds the key digit mod 62 and maps back. Any other
         /// character counts as 0. m_en_char subtracts, so the two are inverses for key digits
         /// 0..61.

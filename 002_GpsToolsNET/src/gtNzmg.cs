@@ -1,5 +1,11 @@
 namespace GpsToolsNET
 {
+    struct nz_complex
+    {
+        public double r;
+        public double i;
+    }
+
     /// <summary>
     /// Complex-number helpers. Each writes into cr and returns it, so cr may be the same struct as
     /// an input.

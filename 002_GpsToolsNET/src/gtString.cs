@@ -9,6 +9,33 @@ namespace GpsToolsNET
         private string m_pString;
         private unsafe sbyte* m_char_string;
 
+        public gtString(string str)
+        {
+            this.m_init();
+            this.m_pString = (str != null) ? str : string.Empty;
+        }
+
+        public unsafe gtString(sbyte* str)
+        {
+            this.m_init();
+            this.m_create(str, null, null);
+        }
+
+        public gtString(int v)
+        {
+            this.m_init();
+            this.m_pString = v.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The value with the given number of decimals and a dot as the decimal point.
+        /// </summary>
+        public gtString(double v, int decimals)
+        {
+            this.m_init();
+            this.m_pString = v.ToString("F" + decimals, CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// Parsed with the en-US (0x409) number format so a dot is always the decimal point
         /// whatever the system culture is; empty or unparsable text yields 0.0.
@@ -118,7 +145,7 @@ namespace GpsToolsNET
             if (this.m_char_string == null)
             {
                 int index = this.Len();
-                int num3 = Module.@new((uint)(index + 1));
+                long num3 = Module.@new((uint)(index + 1));
                 this.m_char_string = (sbyte*)num3;
                 this.m_char_string[index] = 0;
                 for (int i = 0; i < index; i++)

@@ -21,6 +21,23 @@ namespace GpsToolsNET
         bool m_bool;
         #endregion
 
+        public gtVariant()
+        {
+            m_init();
+        }
+
+        public gtVariant(Int32 v)
+        {
+            m_init();
+            SetInt(v);
+        }
+
+        public gtVariant(gtString v)
+        {
+            m_init();
+            SetString(v);
+        }
+
         #region Instance Methods
 
         public override void Close()
