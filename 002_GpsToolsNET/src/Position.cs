@@ -483,6 +483,11 @@ namespace GpsToolsNET
         {
             return m_gtPosition;
         }
+
+        private void m_check_error()
+        {
+            m_gtPosition.RaiseErr();
+        }
         #endregion
     }
 }

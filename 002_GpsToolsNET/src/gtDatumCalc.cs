@@ -2,6 +2,12 @@ using System;
 
 namespace GpsToolsNET
 {
+    // PLACEHOLDER (issue 3)
+    struct gtEllipsoid { public double semiMajorAxis; public double e2; }
+    struct gtDatum { public double deltaX, deltaY, deltaZ, rotX, rotY, rotZ, scaleFactor; }
+    struct gtGrid { public short algorithm; public short datumInx; public double false_easting, false_northing, latitude_sp1, latitude_sp2, latitude_of_origin, longitude_of_origin, scaleFactor; }
+    // END PLACEHOLDER
+
     /// <summary>
     /// Working state for datum and grid conversion. Public fields are read and written directly by
     /// gtPosition.
@@ -21,6 +27,21 @@ namespace GpsToolsNET
         private gtString    m_zone_str;
         private gtCustomGrid m_custom_grid;
         private gtCustomDatum m_custom_datum;
+
+        // PLACEHOLDER (issue 3 replaces everything up to END PLACEHOLDER)
+        public gtDatumCalc()
+        {
+            datumInx = 1;
+            m_last_zone_num = -1;
+        }
+
+        public void ChangeDatum(short inx, gtCustomDatum custom_datum) { datumInx = inx; }
+        public void CalcGrid() { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
+        public void CalcLongLat() { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
+        public gtString GetZoneStr() { return new gtString(zoneNum); }
+        public short GetSpcs27Inx(short zone) { return -1; }
+        public short GetSpcs83Inx(short zone) { return -1; }
+        // END PLACEHOLDER
 
         /// <summary>
         /// Copies values but builds new custom datum and grid objects, so the copy shares no

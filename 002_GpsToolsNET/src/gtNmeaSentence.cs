@@ -34,7 +34,22 @@ namespace GpsToolsNET
 
         #region Class Methods        
 
+        /// <summary>
+        /// The command codes GetCmd gives; 0 for any other sentence.
+        /// </summary>
+        public const int CMD_RMC = 1;
+        public const int CMD_GGA = 2;
+        public const int CMD_GLL = 3;
+        public const int CMD_GSV = 4;
+        public const int CMD_GSA = 5;
+        public const int CMD_VTG = 6;
+
         #endregion
+
+        public gtNmeaSentence()
+        {
+            m_init();
+        }
 
         #region Instance Methods
 
@@ -98,6 +113,96 @@ namespace GpsToolsNET
         public gtString GetSentence()
         {
             return GetSentence(false);
+        }
+
+        /// <summary>
+        /// The sentence text, with CR LF when crlf is set. After a field changed, the text is
+        /// rebuilt from the fields with '$' and a fresh checksum. Adds a reference that the caller
+        /// must release; null when no sentence is set.
+        /// </summary>
+        public gtString GetSentence(bool crlf)
+        {
+            m_clear_err();
+            if (m_sentence_dirty)
+            {
+                System.Text.StringBuilder text = new System.Text.StringBuilder();
+                for (int i = 0; i <= m_fields_count; i++)
+                {
+                    gtString field = (gtString)m_fields.GetByHandle(i);
+                    if (i > 0) text.Append(',');
+                    if (field != null)
+                    {
+                        text.Append(field.TString());
+                        if (field.ReleaseObject() == 0) field.__dtor();
+                    }
+                }
+                int checksum = 0;
+                for (int i = 0; i < text.Length; i++)
+                    checksum ^= (byte)text[i];
+                gtString sentence = new gtString("$" + text.ToString() + "*" + checksum.ToString("X2"));
+                if (m_sentence != null && m_sentence.ReleaseObject() == 0) m_sentence.__dtor();
+                m_sentence = sentence;
+                if (m_sentence_crlf != null && m_sentence_crlf.ReleaseObject() == 0) m_sentence_crlf.__dtor();
+                m_sentence_crlf = null;
+                m_sentence_dirty = false;
+            }
+            if (m_sentence == null)
+                return null;
+            if (crlf)
+            {
+                if (m_sentence_crlf == null)
+                    m_sentence_crlf = new gtString(m_sentence.TString() + "\r\n");
+                m_sentence_crlf.AddReference();
+                return m_sentence_crlf;
+            }
+            m_sentence.AddReference();
+            return m_sentence;
+        }
+
+        /// <summary>
+        /// Field 0 is the command word ("GPGGA"), then the fields between the commas; the *hh
+        /// checksum is no part of the last field. Adds a reference that the caller must release;
+        /// null past the last field.
+        /// </summary>
+        public gtString GetField(int inx)
+        {
+            m_clear_err();
+            m_populate_fields();
+            return (gtString)m_fields.GetByHandle(inx);
+        }
+
+        /// <summary>
+        /// Sets the command word (field 0) and the command that GetCmd reads from its last three
+        /// characters.
+        /// </summary>
+        public void SetCmdStr(gtString cmd)
+        {
+            m_clear_err();
+            if (cmd == null) return;
+            SetField(0, cmd.Mid(0));
+            if (m_cmd_str != null && m_cmd_str.ReleaseObject() == 0) m_cmd_str.__dtor();
+            if (m_full_cmd_str != null && m_full_cmd_str.ReleaseObject() == 0) m_full_cmd_str.__dtor();
+            m_full_cmd_str = cmd.Mid(0);
+            m_cmd_str = (cmd.Len() > 3) ? cmd.Mid((short)(cmd.Len() - 3)) : cmd.Mid(0);
+        }
+
+        /// <summary>
+        /// The command code (CMD_RMC ...) of the sentence; 0 for any other.
+        /// </summary>
+        public int GetCmd()
+        {
+            m_clear_err();
+            if (m_cmd_str == null) return 0;
+            switch (m_cmd_str.TString().ToUpperInvariant())
+            {
+                case "RMC": return CMD_RMC;
+                case "GGA": return CMD_GGA;
+                case "GLL": return CMD_GLL;
+                case "GSV": return CMD_GSV;
+                case "GSA": return CMD_GSA;
+                case "VTG": return CMD_VTG;
+            }
+            return 0;
         }
 
         /// <summary>
@@ -314,6 +419,28 @@ namespace GpsToolsNET
         }
         #endregion
 
+        /// <summary>
+        /// Splits the sentence text into the field list once after each SetSentence.
+        /// </summary>
+        private void m_populate_fields()
+        {
+            if (m_fields_populated) return;
+            m_fields_populated = true;
+            if (m_sentence == null) return;
+            string text = m_sentence.TString().TrimEnd('\r', '\n');
+            int star = text.LastIndexOf('*');
+            if (star >= 0) text = text.Substring(0, star);
+            if (text.StartsWith("$")) text = text.Substring(1);
+            string[] parts = text.Split(',');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                gtString field = new gtString(parts[i]);
+                field.SetHandle(i);
+                m_fields.Insert(field);
+                if (field.ReleaseObject() == 0) field.__dtor();
+            }
+        }
+
         private void m_init()
         {
             m_sentence = null;
@@ -409,6 +536,24 @@ namespace GpsToolsNET
         private DateTime m_date_time;
 
         private static long m_first_tick = 0;
+
+        public gtDateTime(gtDateTime src)
+        {
+            m_init();
+            m_date_time = src.m_date_time;
+        }
+
+        public gtDateTime(DateTime date_time)
+        {
+            m_init();
+            m_date_time = date_time;
+        }
+
+        public gtDateTime(gtString date, gtString time)
+        {
+            m_init();
+            m_set_date_time(date, time);
+        }
 
         /// <summary>
         /// A null span returns an unchanged copy, never this instance. The result is always a new

@@ -17,6 +17,175 @@ namespace GpsToolsNET
         int m_modified_count;
 
         /// <summary>
+        /// A new position lies at 0, 0 in WGS 84 with no grid; a copy (is_copy) gets its values
+        /// from CopyData.
+        /// </summary>
+        public gtPosition(bool is_copy)
+        {
+            m_init();
+            m_pDatumCalc = new gtDatumCalc();
+        }
+
+        /// <summary>
+        /// A position from NMEA fields: latitude ddmm.mmmm with N/S, longitude dddmm.mmmm with
+        /// E/W, the altitude above sea level and the geoid separation (the datum altitude is their
+        /// sum), in the datum datum_inx. A missing field counts as 0, a missing hemisphere as N or E.
+        /// </summary>
+        public gtPosition(gtString latitude, gtString latitude_dir, gtString longitude,
+            gtString longitude_dir, gtString altitude, gtString separation, short datum_inx)
+            : this(false)
+        {
+            short degrees = 0, minutes = 0;
+            double seconds = 0.0;
+            gtNmeaSentence.ParseDDMM(latitude, ref degrees, ref minutes, ref seconds);
+            m_pDatumCalc.latitude = m_dms_to_rads(degrees, minutes, seconds, latitude_dir, (sbyte)'S');
+            gtNmeaSentence.ParseDDMM(longitude, ref degrees, ref minutes, ref seconds);
+            m_pDatumCalc.longitude = m_dms_to_rads(degrees, minutes, seconds, longitude_dir, (sbyte)'W');
+            m_set_lat_dms();
+            m_set_long_dms();
+            m_alt_sea_level = (altitude != null) ? altitude.ToDouble() : 0.0;
+            m_pDatumCalc.altitude = m_alt_sea_level + ((separation != null) ? separation.ToDouble() : 0.0);
+            m_pDatumCalc.datumInx = datum_inx;
+            m_grid_dirty = true;
+        }
+
+        private double m_dms_to_rads(double degrees, double minutes, double seconds, gtString hemi, sbyte negative)
+        {
+            double dec = degrees * 0.017453292519943295 +
+                minutes * 0.0002908882086657216 +
+                seconds * 4.84813681109536e-06;
+            if (hemi != null && hemi.GetChar(0) == negative)
+                dec = -dec;
+            return dec;
+        }
+
+        public void GetLatitudeDMS(out short degrees, out short minutes, out double seconds, out gtString hemi)
+        {
+            EnterLock();
+            m_clear_err();
+            m_recalc_lonlat();
+            m_fresh = false;
+            degrees = m_lat_degrees;
+            minutes = m_lat_minutes;
+            seconds = m_lat_seconds;
+            hemi = new gtString(m_pDatumCalc.latitude < 0.0 ? "S" : "N");
+            ExitLock();
+        }
+
+        public void GetLongitudeDMS(out short degrees, out short minutes, out double seconds, out gtString hemi)
+        {
+            EnterLock();
+            m_clear_err();
+            m_recalc_lonlat();
+            m_fresh = false;
+            degrees = m_long_degrees;
+            minutes = m_long_minutes;
+            seconds = m_long_seconds;
+            hemi = new gtString(m_pDatumCalc.longitude < 0.0 ? "W" : "E");
+            ExitLock();
+        }
+
+        /// <summary>
+        /// Converts the position to datum inx (1..27; 28 the custom datum already set).
+        /// </summary>
+        public void SetDatum(short inx)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+
+            if (inx < 1 || inx > 28)
+                m_set_err(10003, Module.ERRMSG_UNKNOWN_DATUM);
+            else if (inx != m_pDatumCalc.datumInx)
+            {
+                m_recalc_lonlat();
+                if (m_err_num == 0)
+                {
+                    gtCustomDatum custom_datum = (inx == 28) ? m_pDatumCalc.GetCustomDatum() : null;
+                    m_change_datum(inx, custom_datum);
+                    if (custom_datum != null && custom_datum.ReleaseObject() == 0)
+                        custom_datum.__dtor();
+                }
+            }
+            ExitLock();
+        }
+
+        /// <summary>
+        /// Converts the position to the custom datum v (datum 28), which the position shares.
+        /// </summary>
+        public void SetCustomDatum(gtCustomDatum v)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+            m_recalc_lonlat();
+            if (m_err_num == 0)
+                m_change_datum(28, v);
+            ExitLock();
+        }
+
+        private void m_change_datum(short inx, gtCustomDatum custom_datum)
+        {
+            m_pDatumCalc.ChangeDatum(inx, custom_datum);
+            if (m_copy_err(m_pDatumCalc) == 0)
+            {
+                m_set_lat_dms();
+                m_set_long_dms();
+                m_grid_dirty = true;
+                m_modified_count++;
+            }
+        }
+
+        /// <summary>
+        /// Selects grid inx (Grid); easting, northing and zone follow from the position.
+        /// </summary>
+        public void SetGrid(short inx)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+
+            if (inx != 0 && inx != 1 && inx != 30 && inx != 31 && inx != 52)
+                m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT);
+            else
+            {
+                m_recalc_lonlat();
+                if (m_err_num == 0)
+                {
+                    m_pDatumCalc.gridInx = inx;
+                    m_pDatumCalc.fixed_utm_zone = 0;
+                    m_grid_dirty = true;
+                    m_modified_count++;
+                }
+            }
+            ExitLock();
+        }
+
+        /// <summary>
+        /// Selects the custom grid v (grid 52), which the position shares.
+        /// </summary>
+        public void SetCustomGrid(gtCustomGrid v)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+            m_recalc_lonlat();
+            if (m_err_num == 0)
+            {
+                m_pDatumCalc.SetCustomGrid(v);
+                m_grid_dirty = true;
+                m_modified_count++;
+            }
+            ExitLock();
+        }
+
+        // PLACEHOLDER (issue 3)
+        public double Distance(gtPosition pos, int method) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); return 0.0; }
+        public double BearingDeg(gtPosition pos, int method) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); return 0.0; }
+        public void MoveDeg(double distance, double bearing, int method) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
+        // END PLACEHOLDER
+
+        /// <summary>
         /// Builds the copy while holding the lock so the source cannot change midway. The modified
         /// count and licence flag are not copied.
         /// </summary>

@@ -21,6 +21,14 @@ namespace GpsToolsNET
             this.m_create(str, null, null);
         }
 
+        // PLACEHOLDER (issue 3)
+        public gtString(short degrees, short minutes, double seconds, sbyte hemi, int frm)
+        {
+            this.m_init();
+            this.m_pString = string.Empty;
+        }
+        // END PLACEHOLDER
+
         public gtString(int v)
         {
             this.m_init();
