@@ -13,6 +13,12 @@ namespace GpsToolsNET
 		private gtNmeaSentence m_sentence;
 		private bool m_sentence_dirty;
 
+		public gtNmeaRMC(gtNmeaSentence sentence, int datum_inx)
+		{
+			m_init();
+			SetSentence(sentence, datum_inx);
+		}
+
 		public override void Close()
 		{
 			if (m_position != null) {
@@ -47,13 +53,13 @@ namespace GpsToolsNET
 
 		public double GetGroundSpeed(int frm) 
 		{
-			return Module.ga(m_ground_speed, 0, frm);
+			return Module.ConvertSpeed(m_ground_speed, 0, frm);
 		}
 
 		public void SetGroundSpeed(double speed, int frm)
 		{
 			this.m_clear_err();
-			m_ground_speed = Module.ga(speed, frm, 0);
+			m_ground_speed = Module.ConvertSpeed(speed, frm, 0);
 			m_sentence_dirty = true;
 		}
 
@@ -248,8 +254,8 @@ namespace GpsToolsNET
 
 				/* Position */
 				gtString latitude = m_sentence.GetField(3);
-				gtString latitude_dir = m_sentence.GetField(5);
-				gtString longitude = m_sentence.GetField(4);
+				gtString latitude_dir = m_sentence.GetField(4);
+				gtString longitude = m_sentence.GetField(5);
 				gtString longitude_dir = m_sentence.GetField(6);
 				m_position = new gtPosition(latitude,latitude_dir,
 					longitude,longitude_dir,null,null,(short) datum_inx);
@@ -353,6 +359,13 @@ namespace GpsToolsNET
 		private bool m_is_opened;
 		private System.Windows.Forms.Control m_sync_control;
 
+		public gtFormSync()
+		{
+			m_sync_list = new gtLinkedList();
+			m_dummy_caller = new gtObject();
+			m_dummy_param = new gtObject();
+		}
+
 		public override void Close()
 		{
 			this.m_clear_err();
@@ -417,7 +430,7 @@ namespace GpsToolsNET
 				gets delayed, then several messages may be queued.
 			*/
 			EnterLock();
-			gtLinkedList message = m_sync_list.First();
+			gtLinkedList message = (gtLinkedList)m_sync_list.First();
 			if (message != null) {
 				// Message entries are read from index 1 in the order Post inserted them: callback,
 				// caller, param.
@@ -526,6 +539,11 @@ namespace GpsToolsNET
 	{
 		private gtLinkedList m_events;
 
+		public gtEventList()
+		{
+			m_events = new gtLinkedList();
+		}
+
 		public override void Close()
 		{
 			m_events.Close();
@@ -539,7 +557,7 @@ namespace GpsToolsNET
 		public void RemoveEvent(gtEvent ev)
 		{ 
 			if (ev != null) {
-				gtObject h = ev.GetHandle();
+				int h = ev.GetHandle();
 				m_events.Remove(h); 
 			}
 		}
@@ -563,7 +581,7 @@ namespace GpsToolsNET
 			// The event list is indexed from 1 while the handle array starts at 0; handle i-1 must
 			// stay paired with list entry i so the index from WaitAny can be mapped back.
 			for (int i=1; i<=count; i++) {
-				e = m_events.GetByIndex(i);
+				e = (gtEvent)m_events.GetByIndex(i);
 				handles[i-1] = e.GetNETObject();
 				if ((e != null) && (e.ReleaseObject()==0)) {
         			e = null;
@@ -583,7 +601,7 @@ namespace GpsToolsNET
 
 			// WaitAny returns a zero-based index into handles, while the list is indexed from 1,
 			// so one is added to get the signalled event.
-			return m_events.GetByIndex(ret + 1);
+			return (gtEvent)m_events.GetByIndex(ret + 1);
 		}
 	}
 }

@@ -30,6 +30,26 @@ namespace GpsToolsNET
 
         #region Instance Methods
 
+        public gtNmeaParser()
+        {
+            m_buf = new sbyte[BUFSIZE];
+            Reset();
+        }
+
+        /// <summary>
+        /// The last sentence Parse found, without its CR LF.
+        /// </summary>
+        public gtString GetSentence()
+        {
+            Int16 len = m_sentence_len();
+            char[] text = new char[len];
+            for (int i = 0; i < len; i++)
+            {
+                text[i] = (char)(byte)m_buf[(m_sentence_start + i) % BUFSIZE];
+            }
+            return new gtString(new string(text));
+        }
+
         public void Reset()
         {
             m_buf_end = 0;

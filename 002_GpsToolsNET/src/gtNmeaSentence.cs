@@ -771,6 +771,17 @@ namespace GpsToolsNET
 
         #endregion
 
+        /// <summary>
+        /// Takes over the caller's references to position and utc. fix_type is the command code of
+        /// the sentence the fix came from.
+        /// </summary>
+        public gtGpsFix(Int32 fix_type, gtPosition position, gtDateTime utc)
+        {
+            m_FixType = fix_type;
+            m_pPosition = position;
+            m_pDate = utc;
+        }
+
         #region Class Methods
 
         #endregion
