@@ -114,6 +114,7 @@ internal class Module
 	public const string ERRMSG_COM_PORT_DOES_NOT_EXIST = "The COM port does not exist.";
 	public const string ERRMSG_COM_PORT_IN_USE = "The COM port is in use.";
 	public const string ERRMSG_COULD_NOT_OPEN_COM_PORT = "Could not open the COM port.";
+	public const string ERRMSG_COM_PORT_IS_OPEN = "The COM port is open.";
 	public const string ERRMSG_LICENSE_NOT_VALID = "No valid licence key.";
 
 	public static double gt_atan2(double a, double b) { return Math.Atan2(a, b); }

@@ -17,6 +17,29 @@ namespace GpsToolsNET
             m_init();
         }
 
+        /// <summary>
+        /// Holds a copy of len bytes of data in native memory, which Close frees.
+        /// </summary>
+        public unsafe gtDataObject(void* data, Int32 len)
+        {
+            m_init();
+            m_data = (void*)Module.@new((uint)len);
+            m_len = len;
+            for (int i = 0; i < len; i++)
+            {
+                ((byte*)m_data)[i] = ((byte*)data)[i];
+            }
+        }
+
+        public override unsafe void Close()
+        {
+            if (m_data != null)
+            {
+                Module.delete(m_data);
+            }
+            m_init();
+        }
+
         #region Instance Methods
         public unsafe void* GetData()
         {

@@ -67,6 +67,10 @@ namespace GpsToolsNET
 		private gtComStatus m_com_status;
 		private uint m_last_nmea_tick;
 
+		private gtSerialEx m_serial;
+		private gtEvent m_read_ev;				// the serial port's: data arrived
+		private gtEvent m_error_ev;				// the serial port's: reading or writing failed
+
 		public gtEngine()
 		{
 			m_parser = new gtNmeaParser();
@@ -88,6 +92,11 @@ namespace GpsToolsNET
 			m_quality_ev = new gtEvent();
 			m_used_prns = new int[0];
 			m_com_status = new gtComStatus();
+			m_serial = new gtSerialEx();
+			m_read_ev = m_serial.GetReadEvent();
+			m_error_ev = m_serial.GetErrorEvent();
+			m_com_status.SetComPort((short)m_serial.GetPort());
+			m_com_status.SetBaudRate(m_serial.GetBaudRate());
 			m_thread.Open(this);
 		}
 
@@ -98,6 +107,7 @@ namespace GpsToolsNET
 		{
 			m_stop_ev.Set();
 			m_thread.Close();
+			m_serial.Close();
 			m_form_sync.Close();
 		}
 
@@ -202,12 +212,66 @@ namespace GpsToolsNET
 			}
 		}
 
-		// PLACEHOLDER (issue 5)
-		public void SetPortEnabled(bool v) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
-		public void SetBaudRate(int v) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
-		public void SetComPort(short v) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
-		public void WriteData(gtString data) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
-		// END PLACEHOLDER
+		/// <summary>
+		/// Opens the serial port, whose data then goes the way of Parse's, or closes it.
+		/// </summary>
+		public void SetPortEnabled(bool v)
+		{
+			m_clear_err();
+			if (v && !m_serial.IsOpened())
+			{
+				m_serial.Open();
+				m_copy_err(m_serial);
+			}
+			else if (!v && m_serial.IsOpened())
+			{
+				m_serial.Close();
+				m_set_status(false, false);
+			}
+		}
+
+		public void SetComPort(short v)
+		{
+			m_clear_err();
+			if (!gtSerial.ValidPort(v))
+				m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT);
+			else
+			{
+				m_serial.SetPort(v);
+				if (m_copy_err(m_serial) == 0)
+					m_set_status(m_com_status.GetValidNmea(), m_com_status.GetValidFix());
+			}
+		}
+
+		public void SetBaudRate(int v)
+		{
+			m_clear_err();
+			if (!gtSerial.ValidBaudRate(v))
+				m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT);
+			else
+			{
+				m_serial.SetBaudRate(v);
+				if (m_copy_err(m_serial) == 0)
+					m_set_status(m_com_status.GetValidNmea(), m_com_status.GetValidFix());
+			}
+		}
+
+		/// <summary>
+		/// Writes the text to the open port.
+		/// </summary>
+		public unsafe void WriteData(gtString data)
+		{
+			m_clear_err();
+			if (data == null) return;
+			sbyte[] bytes = new sbyte[data.Len() + 1];
+			fixed (sbyte* p = bytes)
+			{
+				data.CopyToArray(p, bytes.Length);
+				gtDataObject obj = new gtDataObject(p, data.Len());
+				m_serial.Write(obj);
+				if (obj.ReleaseObject() == 0) obj.__dtor();
+			}
+		}
 
 		private T m_get_latest<T>(ref T latest) where T : gtObject
 		{
@@ -241,11 +305,13 @@ namespace GpsToolsNET
 			return status;
 		}
 
-		private void m_worker_thread()
+		private unsafe void m_worker_thread()
 		{
 			gtEventList events = new gtEventList();
 			events.AddEvent(m_stop_ev);
 			events.AddEvent(m_data_ev);
+			events.AddEvent(m_read_ev);
+			events.AddEvent(m_error_ev);
 			while (true)
 			{
 				gtEvent ev = events.WaitTimeout(1000);
@@ -263,22 +329,43 @@ namespace GpsToolsNET
 					m_feed(data);
 					if (data.ReleaseObject() == 0) data.__dtor();
 				}
+				m_read_ev.Reset();
+				while (true)
+				{
+					gtDataObject data = m_serial.Read();
+					if (data == null) break;
+					m_feed((sbyte*)data.GetData(), data.GetLen());
+					if (data.ReleaseObject() == 0) data.__dtor();
+				}
+				if (m_error_ev.WaitTimeout(0))
+				{
+					m_error_ev.Reset();
+					m_set_status(false, false);
+				}
 				if (m_com_status.GetValidNmea() && gtDateTime.Ticks() - m_last_nmea_tick > STATUS_TIMEOUT)
 					m_set_status(false, false);
 			}
 			if (events.ReleaseObject() == 0) events.__dtor();
 		}
 
-		/// <summary>
-		/// Writes the text to the parser in pieces it can hold, and handles each whole sentence.
-		/// </summary>
-		private void m_feed(gtString data)
+		private unsafe void m_feed(gtString data)
 		{
-			for (int i = 0; i < data.Len(); i += 128)
+			sbyte[] bytes = new sbyte[data.Len() + 1];
+			fixed (sbyte* p = bytes)
 			{
-				gtString piece = data.Mid((short)i, (short)Math.Min(128, data.Len() - i));
-				m_parser.Write(piece);
-				if (piece.ReleaseObject() == 0) piece.__dtor();
+				data.CopyToArray(p, bytes.Length);
+				m_feed(p, data.Len());
+			}
+		}
+
+		/// <summary>
+		/// Writes the data to the parser in pieces it can hold, and handles each whole sentence.
+		/// </summary>
+		private unsafe void m_feed(sbyte* data, int len)
+		{
+			for (int i = 0; i < len; i += 128)
+			{
+				m_parser.Write(data + i, Math.Min(128, len - i));
 				while (m_parser.Parse())
 				{
 					gtString text = m_parser.GetSentence();
@@ -417,12 +504,17 @@ namespace GpsToolsNET
 		}
 
 		/// <summary>
-		/// Renews ValidNmea and ValidFix and raises OnComStatus when one changed.
+		/// Renews ValidNmea, ValidFix, port and baud rate and raises OnComStatus when one changed.
 		/// </summary>
 		private void m_set_status(bool valid_nmea, bool valid_fix)
 		{
 			EnterLock();
-			bool changed = (m_com_status.GetValidNmea() != valid_nmea) || (m_com_status.GetValidFix() != valid_fix);
+			short port = (short)m_serial.GetPort();
+			int baud_rate = m_serial.GetBaudRate();
+			bool changed = (m_com_status.GetValidNmea() != valid_nmea) || (m_com_status.GetValidFix() != valid_fix)
+				|| (m_com_status.GetComPort() != port) || (m_com_status.GetBaudRate() != baud_rate);
+			m_com_status.SetComPort(port);
+			m_com_status.SetBaudRate(baud_rate);
 			m_com_status.SetValidNmea(valid_nmea);
 			m_com_status.SetValidFix(valid_fix);
 			gtComStatus status = changed ? m_copy_status() : null;

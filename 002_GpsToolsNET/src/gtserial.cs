@@ -26,7 +26,7 @@ namespace GpsToolsNET
 			m_port_handle = Module.CreateFile (port_name.TString (),
 					0xC0000000u,	// GENERIC_READ | GENERIC_WRITE
 					0,
-					0,
+					null,
 					3u,				// OPEN_EXISTING
 					0x80u,			// FILE_ATTRIBUTE_NORMAL
 					0);
@@ -158,7 +158,7 @@ namespace GpsToolsNET
 			m_port_handle = Module.CreateFile (port_name.TString (),
 					0xC0000000u,	// GENERIC_READ | GENERIC_WRITE
 					0,
-					0,
+					null,
 					3u,				// OPEN_EXISTING
 					0x40000080u,	// FILE_FLAG_OVERLAPPED | FILE_ATTRIBUTE_NORMAL
 					0);
