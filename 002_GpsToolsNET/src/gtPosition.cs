@@ -179,11 +179,174 @@ namespace GpsToolsNET
             ExitLock();
         }
 
-        // PLACEHOLDER (issue 3)
-        public double Distance(gtPosition pos, int method) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); return 0.0; }
-        public double BearingDeg(gtPosition pos, int method) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); return 0.0; }
-        public void MoveDeg(double distance, double bearing, int method) { m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT); }
-        // END PLACEHOLDER
+        /// <summary>
+        /// Great circle and rhumb line distances are in metres on a sphere of the mean earth
+        /// radius; the projection distance is in units of this position's grid.
+        /// </summary>
+        const double m_earth_radius = 6371008.8;
+
+        /// <summary>
+        /// Distance to pos by method: 1 great circle, 2 rhumb line, 3 projection (grid
+        /// coordinates, pos taken on this position's grid). A null pos, an unknown method or the
+        /// projection without a grid set error 10003.
+        /// </summary>
+        public double Distance(gtPosition pos, int method)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+            double dist, angle;
+            m_course(pos, method, out dist, out angle);
+            ExitLock();
+            return dist;
+        }
+
+        /// <summary>
+        /// Bearing to pos in degrees clockwise from north (grid north for the projection): the
+        /// initial course of the great circle, the constant course of the rhumb line.
+        /// </summary>
+        public double BearingDeg(gtPosition pos, int method)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+            double dist, angle;
+            double bearing = m_course(pos, method, out dist, out angle) ? m_trig_to_bearing(angle) : 0.0;
+            ExitLock();
+            return bearing;
+        }
+
+        /// <summary>
+        /// Moves the position by distance along bearing (degrees), the way Distance and BearingDeg
+        /// measure with method.
+        /// </summary>
+        public void MoveDeg(double distance, double bearing, int method)
+        {
+            EnterLock();
+            m_clear_err();
+            m_fresh = false;
+
+            if (method < 1 || method > 3 || (method == 3 && m_pDatumCalc.gridInx == 0))
+                m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT);
+            else if (method == 3)
+            {
+                m_recalc_grid();
+                if (m_err_num == 0)
+                {
+                    double t = m_bearing_to_trig(bearing);
+                    m_pDatumCalc.easting += distance * System.Math.Cos(t);
+                    m_pDatumCalc.northing += distance * System.Math.Sin(t);
+                    m_grid_dirty = false;
+                    m_datum_dirty = true;
+                    m_modified_count++;
+                }
+            }
+            else
+            {
+                m_recalc_lonlat();
+                if (m_err_num == 0)
+                {
+                    double lat = m_pDatumCalc.latitude, d = distance / m_earth_radius;
+                    double b = bearing * 0.017453292519943295, lat2;
+                    if (method == 1)
+                    {
+                        lat2 = System.Math.Asin(System.Math.Sin(lat) * System.Math.Cos(d) + System.Math.Cos(lat) * System.Math.Sin(d) * System.Math.Cos(b));
+                        m_pDatumCalc.longitude += System.Math.Atan2(System.Math.Sin(b) * System.Math.Sin(d) * System.Math.Cos(lat),
+                            System.Math.Cos(d) - System.Math.Sin(lat) * System.Math.Sin(lat2));
+                    }
+                    else
+                    {
+                        lat2 = lat + d * System.Math.Cos(b);
+                        m_pDatumCalc.longitude += d * System.Math.Sin(b) / m_rhumb_q(lat, lat2);
+                    }
+                    m_pDatumCalc.latitude = lat2;
+                    m_set_lat_dms();
+                    m_set_long_dms();
+                    m_grid_dirty = true;
+                    m_datum_dirty = false;
+                    m_modified_count++;
+                }
+            }
+            ExitLock();
+        }
+
+        /// <summary>
+        /// Distance and math angle (counter-clockwise from east) from this position to pos, pos
+        /// first brought to this position's datum (and grid for method 3). False on error.
+        /// </summary>
+        private bool m_course(gtPosition pos, int method, out double dist, out double angle)
+        {
+            dist = angle = 0.0;
+            if (pos == null || method < 1 || method > 3 || (method == 3 && m_pDatumCalc.gridInx == 0))
+            {
+                m_set_err(10003, Module.ERRMSG_INVALID_ARGUMENT);
+                return false;
+            }
+            if (method == 3)
+                m_recalc_grid();
+            else
+                m_recalc_lonlat();
+            if (m_err_num != 0)
+                return false;
+
+            double x2 = 0.0, y2 = 0.0;
+            gtPosition p = pos.Copy();
+            p.MakeSameDatum(this);
+            if (m_copy_err(p) == 0 && method == 3)
+            {
+                p.MakeSameGrid(this);
+                if (m_copy_err(p) == 0)
+                {
+                    x2 = p.GetEasting();
+                    if (m_copy_err(p) == 0)
+                        y2 = p.GetNorthing();
+                }
+            }
+            else if (m_err_num == 0)
+            {
+                x2 = p.GetLongitudeRads();
+                y2 = p.GetLatitudeRads();
+                m_copy_err(p);
+            }
+            if (p.ReleaseObject() == 0)
+                p.__dtor();
+            if (m_err_num != 0)
+                return false;
+
+            if (method == 3)
+            {
+                x2 -= m_pDatumCalc.easting;
+                y2 -= m_pDatumCalc.northing;
+                dist = System.Math.Sqrt(x2 * x2 + y2 * y2);
+                angle = System.Math.Atan2(y2, x2);
+                return true;
+            }
+            double lat = m_pDatumCalc.latitude, dlon = System.Math.IEEERemainder(x2 - m_pDatumCalc.longitude, 6.283185307179586);
+            if (method == 1)
+            {
+                double h = System.Math.Pow(System.Math.Sin((y2 - lat) / 2.0), 2) + System.Math.Cos(lat) * System.Math.Cos(y2) * System.Math.Pow(System.Math.Sin(dlon / 2.0), 2);
+                dist = 2.0 * m_earth_radius * System.Math.Atan2(System.Math.Sqrt(h), System.Math.Sqrt(1.0 - h));
+                angle = System.Math.Atan2(System.Math.Cos(lat) * System.Math.Sin(y2) - System.Math.Sin(lat) * System.Math.Cos(y2) * System.Math.Cos(dlon),
+                    System.Math.Sin(dlon) * System.Math.Cos(y2));
+            }
+            else
+            {
+                double q = m_rhumb_q(lat, y2);
+                dist = m_earth_radius * System.Math.Sqrt((y2 - lat) * (y2 - lat) + q * q * dlon * dlon);
+                angle = System.Math.Atan2(y2 - lat, q * dlon);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The ratio of the latitude change to the Mercator (isometric) latitude change between
+        /// lat1 and lat2: east-west distance on a rhumb line is q times the longitude change.
+        /// </summary>
+        private double m_rhumb_q(double lat1, double lat2)
+        {
+            double dpsi = System.Math.Log(System.Math.Tan(0.7853981633974483 + lat2 / 2.0) / System.Math.Tan(0.7853981633974483 + lat1 / 2.0));
+            return (System.Math.Abs(dpsi) > 1e-12) ? (lat2 - lat1) / dpsi : System.Math.Cos(lat1);
+        }
 
         /// <summary>
         /// Builds the copy while holding the lock so the source cannot change midway. The modified
@@ -546,8 +709,8 @@ namespace GpsToolsNET
         }
 
         /// <summary>
-        /// Returns early without counting a change when the zone equals the current one.
-        /// fixed_utm_zone is cleared before validation, so a rejected zone still loses any earlier
+        /// Returns early without counting a change when the zone is already the fixed one (a UTM
+        /// zone worked out from the longitude becomes fixed). fixed_utm_zone is cleared before validation, so a rejected zone still loses any earlier
         /// fixed zone.
         /// </summary>
         public void SetZoneStr(gtString zone_str)
@@ -557,7 +720,7 @@ namespace GpsToolsNET
             short zone = zone_str.ToShort();
             m_fresh = false;
 
-            if (m_pDatumCalc.zoneNum == zone)
+            if (m_pDatumCalc.zoneNum == zone && m_pDatumCalc.fixed_utm_zone == zone)
             {
                 ExitLock();
                 return;

@@ -21,13 +21,29 @@ namespace GpsToolsNET
             this.m_create(str, null, null);
         }
 
-        // PLACEHOLDER (issue 3)
+        /// <summary>
+        /// An angle as text: frm 0 degrees, minutes and seconds with the hemisphere letter hemi
+        /// (none for 0), e.g. 40\u00b030'15.250"N; frm 1 the NMEA latitude ddmm.mmmm and frm 2
+        /// the NMEA longitude dddmm.mmmm.
+        /// </summary>
         public gtString(short degrees, short minutes, double seconds, sbyte hemi, int frm)
         {
             this.m_init();
-            this.m_pString = string.Empty;
+            CultureInfo inv = CultureInfo.InvariantCulture;
+            if (frm == 0)
+            {
+                this.m_pString = degrees.ToString(inv) + "\u00b0" + minutes.ToString("00", inv) + "'" +
+                    seconds.ToString("00.000", inv) + "\"" + ((hemi != 0) ? ((char)hemi).ToString() : "");
+                return;
+            }
+            double min = Math.Round(minutes + seconds / 60.0, 4);
+            if (min >= 60.0)
+            {
+                min -= 60.0;
+                degrees++;
+            }
+            this.m_pString = degrees.ToString((frm == 1) ? "00" : "000", inv) + min.ToString("00.0000", inv);
         }
-        // END PLACEHOLDER
 
         public gtString(int v)
         {
