@@ -503,6 +503,8 @@ namespace GpsToolsNET
         {
             if (!m_get_datum(datumInx, m_custom_datum, pe, pd))
                 return false;
+            double[,] t = (gridInx == 30) ? m_spcs27 : (gridInx == 31) ? m_spcs83 : null;
+            int i = (t != null) ? m_find_zone(t, zoneNum) : -1;
             grid->unit = 1.0;
             grid->datumInx = datumInx;
             if (gridInx == 1 && zoneNum >= 1 && zoneNum <= 60)
@@ -514,10 +516,8 @@ namespace GpsToolsNET
                 grid->false_easting = 500000.0;
                 grid->false_northing = (latitude < 0.0) ? 10000000.0 : 0.0;
             }
-            else if ((gridInx == 30 && GetSpcs27Inx(zoneNum) >= 0) || (gridInx == 31 && GetSpcs83Inx(zoneNum) >= 0))
+            else if (i >= 0)
             {
-                double[,] t = (gridInx == 30) ? m_spcs27 : m_spcs83;
-                int i = m_find_zone(t, zoneNum);
                 grid->algorithm = (short)t[i, 1];
                 grid->datumInx = (short)((gridInx == 30) ? 3 : 4);
                 grid->latitude_of_origin = m_dms_rads(t[i, 2]);
@@ -541,7 +541,7 @@ namespace GpsToolsNET
             }
             else
             {
-                m_set_err(10003, Module.ERRMSG_INVALID_ZONE);
+                m_set_err(10003, (gridInx == 52) ? Module.ERRMSG_INVALID_ARGUMENT : Module.ERRMSG_INVALID_ZONE);
                 return false;
             }
 
@@ -619,7 +619,7 @@ namespace GpsToolsNET
         }
 
         /// <summary>
-        /// Latitude and longitude to x, y in metres from the grid's false origin, or back
+        /// Latitude and longitude to x, y in metres from the projection origin, or back
         /// (inverse), with the grid's algorithm on ellipsoid el.
         /// </summary>
         private unsafe void m_project(gtGrid* g, gtEllipsoid* el, ref double lat, ref double lon,
