@@ -11,12 +11,12 @@ using Position = GpsToolsNET.Position;
 namespace GpsTools.Tests
 {
     // Run alone, so the thread pool's count of idle threads tells when a map's worker ends.
-    [CollectionDefinition("Map", DisableParallelization = true)]
+    [CollectionDefinition("Forms", DisableParallelization = true)]
     public class MapCollection { }
 
     // A Map on a shown Form (under Xvfb). Each map is drawn once first, so its redraw worker runs
     // before the map is disposed.
-    [Collection("Map")]
+    [Collection("Forms")]
     public class MapTests
     {
         static bool Pump(Func<bool> done)

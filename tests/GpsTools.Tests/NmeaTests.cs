@@ -7,6 +7,7 @@ using Xunit;
 
 namespace GpsTools.Tests
 {
+    [Collection("Forms")]
     public class NmeaTests
     {
         internal const string Gga = "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n";
