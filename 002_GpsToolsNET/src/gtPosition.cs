@@ -710,8 +710,8 @@ namespace GpsToolsNET
 
         /// <summary>
         /// Returns early without counting a change when the zone is already the fixed one (a UTM
-        /// zone worked out from the longitude becomes fixed). fixed_utm_zone is cleared before validation, so a rejected zone still loses any earlier
-        /// fixed zone.
+        /// zone worked out from the longitude becomes fixed). fixed_utm_zone is cleared before
+        /// validation, so a rejected zone still loses any earlier fixed zone.
         /// </summary>
         public void SetZoneStr(gtString zone_str)
         {
