@@ -96,9 +96,11 @@ namespace GpsTools.Tests
                 Assert.Null(parser.GetQuality(0));
                 Assert.False(parser.GetComStatus().ValidNmea);
 
+                parser.GpsDatum = Datum.NAD_27;
                 parser.Parse(Gll + Gga + Vtg + Gsa + Gsv);
                 GpsFix fix = parser.GetGpsFix(5000, 2);
                 Assert.Equal(2, fix.FixType);
+                Assert.Equal(Datum.NAD_27, fix.Position.Datum);
                 Assert.Equal(48.1173, fix.Position.Latitude, 4);
                 Assert.Equal(3, parser.GetGpsFix(5000, 3).FixType);
                 Assert.Null(parser.GetGpsFix(0, 1));
