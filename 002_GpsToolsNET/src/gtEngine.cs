@@ -123,10 +123,12 @@ namespace GpsToolsNET
 		{
 			m_clear_err();
 			if (data == null) return;
+			gtDataObject obj = m_to_data(data);
 			EnterLock();
-			m_data_fifo.Insert(data);
+			m_data_fifo.Insert(obj);
 			ExitLock();
 			m_data_ev.Set();
+			if (obj.ReleaseObject() == 0) obj.__dtor();
 		}
 
 		/// <summary>
@@ -259,17 +261,25 @@ namespace GpsToolsNET
 		/// <summary>
 		/// Writes the text to the open port.
 		/// </summary>
-		public unsafe void WriteData(gtString data)
+		public void WriteData(gtString data)
 		{
 			m_clear_err();
 			if (data == null) return;
-			sbyte[] bytes = new sbyte[data.Len() + 1];
+			gtDataObject obj = m_to_data(data);
+			m_serial.Write(obj);
+			if (obj.ReleaseObject() == 0) obj.__dtor();
+		}
+
+		/// <summary>
+		/// The text's characters as bytes, the way the serial port carries them.
+		/// </summary>
+		private static unsafe gtDataObject m_to_data(gtString text)
+		{
+			sbyte[] bytes = new sbyte[text.Len() + 1];
 			fixed (sbyte* p = bytes)
 			{
-				data.CopyToArray(p, bytes.Length);
-				gtDataObject obj = new gtDataObject(p, data.Len());
-				m_serial.Write(obj);
-				if (obj.ReleaseObject() == 0) obj.__dtor();
+				text.CopyToArray(p, bytes.Length);
+				return new gtDataObject(p, text.Len());
 			}
 		}
 
@@ -323,10 +333,10 @@ namespace GpsToolsNET
 				while (true)
 				{
 					EnterLock();
-					gtString data = (gtString)m_data_fifo.Get();
+					gtDataObject data = (gtDataObject)m_data_fifo.Get();
 					ExitLock();
 					if (data == null) break;
-					m_feed(data);
+					m_feed((sbyte*)data.GetData(), data.GetLen());
 					if (data.ReleaseObject() == 0) data.__dtor();
 				}
 				m_read_ev.Reset();
@@ -346,16 +356,6 @@ namespace GpsToolsNET
 					m_set_status(false, false);
 			}
 			if (events.ReleaseObject() == 0) events.__dtor();
-		}
-
-		private unsafe void m_feed(gtString data)
-		{
-			sbyte[] bytes = new sbyte[data.Len() + 1];
-			fixed (sbyte* p = bytes)
-			{
-				data.CopyToArray(p, bytes.Length);
-				m_feed(p, data.Len());
-			}
 		}
 
 		/// <summary>
