@@ -18,8 +18,8 @@ namespace GpsToolsNET
         {
             get
             {
-                // The satellite ID is the object's handle, narrowed from int to short, so a handle
-                // above 32767 wraps to a negative ID.
+                // The satellite ID is the object's handle, which gtSatellite sets to the satellite's
+                // number from the GSV sentence, so it fits a short.
                 short i = (short)(this.m_pSatellite.GetHandle());
                 this.m_check_err();
                 return i;
@@ -208,8 +208,8 @@ namespace GpsToolsNET
         }
 
         /// <summary>
-        /// The setter writes through SetCmdStr, the same call the Command setter uses, while the
-        /// getter reads GetFullCmdStr, so a written value need not read back unchanged.
+        /// The setter writes through SetCmdStr, the same call the Command setter uses; it takes the
+        /// whole command word, so the getter reads the written value back from GetFullCmdStr.
         /// </summary>
         public string FullCommand
         {

@@ -62,9 +62,9 @@ namespace GpsToolsNET
                              m_latitude_sp1 == v.m_latitude_sp1 &&
                              m_latitude_sp2 == v.m_latitude_sp2)
             {
-                // Datum index 28 is the one SetCustomDatum assigns, so the datum comparison is by
-                // content rather than by index.
-                if (m_datum_inx == 28)
+                // Datum index 28 is the one SetCustomDatum assigns, so when both grids have it the
+                // datum comparison is by content rather than by index.
+                if (m_datum_inx == 28 && v.m_datum_inx == 28)
                 {
                     // If this grid has no custom datum object, b stays false even when the other
                     // grid matches.

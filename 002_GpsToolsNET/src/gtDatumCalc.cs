@@ -734,8 +734,8 @@ namespace GpsToolsNET
 
         /// <summary>
         /// Copies values but builds new custom datum and grid objects, so the copy shares no
-        /// references with the source. The cached zone string is dropped and m_last_zone_num is
-        /// reset to -1, forcing it to be rebuilt.
+        /// references with the source; the ones held before are released. The cached zone string
+        /// is released and m_last_zone_num is reset to -1, forcing it to be rebuilt.
         /// </summary>
         public void CopyData(gtDatumCalc p_datum_calc)
         {
@@ -748,6 +748,8 @@ namespace GpsToolsNET
             northing = p_datum_calc.northing;
             easting = p_datum_calc.easting;
             fixed_utm_zone = p_datum_calc.fixed_utm_zone;
+            if (m_zone_str != null && m_zone_str.ReleaseObject() == 0)
+                m_zone_str.__dtor();
             m_zone_str = null;
             m_last_zone_num = -1;
 
@@ -756,6 +758,8 @@ namespace GpsToolsNET
                 custom_datum = new gtCustomDatum(p_datum_calc.m_custom_datum);
             else
                 custom_datum = null;
+            if (m_custom_datum != null && m_custom_datum.ReleaseObject() == 0)
+                m_custom_datum.__dtor();
             m_custom_datum = custom_datum;
 
             gtCustomGrid custom_grid;
@@ -763,6 +767,8 @@ namespace GpsToolsNET
                 custom_grid = new gtCustomGrid(p_datum_calc.m_custom_grid);
             else
                 custom_grid = null;
+            if (m_custom_grid != null && m_custom_grid.ReleaseObject() == 0)
+                m_custom_grid.__dtor();
             m_custom_grid = custom_grid;
         }
 

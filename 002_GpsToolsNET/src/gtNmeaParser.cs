@@ -163,7 +163,7 @@ namespace GpsToolsNET
         public unsafe bool Write(sbyte* buf, Int32 len)
         {
             m_clear_err();
-            Int16 i;
+            Int32 i;
             sbyte c;
             bool ret = false;
 
@@ -172,7 +172,6 @@ namespace GpsToolsNET
             {
                 do
                 {
-                    // i is Int16 and len is Int32, so len above 32767 overflows i.
                     c = buf[i];
                     m_buf[m_buf_end % BUFSIZE] = c;
                     m_buf_end++;

@@ -878,6 +878,8 @@ namespace GpsToolsNET
                 }
                 else if (m_pDatumCalc.gridInx == pos.GetGrid())
                 {
+                    // Both zones are brought up to date before they are compared.
+                    m_recalc_grid();
                     zone_str = pos.GetZoneStr();
                     int iZone;
                     if (zone_str != null)

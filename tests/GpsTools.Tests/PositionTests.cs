@@ -185,6 +185,13 @@ namespace GpsTools.Tests
             c.Grid = Grid.SPCS83;
             Assert.Equal(Grid.UTM, b.Grid);
             Assert.False(c.IsSameGrid(b));
+
+            // A custom grid whose datum went back to a built-in one keeps its old custom datum.
+            CustomDatum cd = new CustomDatum { SemiMajorAxis = 6378135.0, E2 = 0.006694317778 };
+            Position own = a.Copy(), other = a.Copy();
+            own.CustomGrid = new CustomGrid { Algorithm = Algorithm.TRANSVERSE_MERCATOR, CustomDatum = cd };
+            other.CustomGrid = new CustomGrid { Algorithm = Algorithm.TRANSVERSE_MERCATOR, CustomDatum = cd, Datum = Datum.WGS_84 };
+            Assert.False(own.IsSameGrid(other));
         }
 
         [Fact]
