@@ -29,8 +29,8 @@
  * - Viewer_Update and Viewer_UpdateAsync keep the size and signal the viewer's refresh object as
  *   a complete update (there is nothing to draw, so both are done at once); Viewer_CancelUpdate
  *   marks it incomplete. Refresh_Wait blocks until it is signalled or closed, Refresh_Release
- *   clears the signal. Viewer_Close closes it for good, which wakes the waiter; so does
- *   Viewer_Delete.
+ *   clears the signal. Viewer_Close signals it as an incomplete update (the view is redrawn
+ *   empty); Viewer_Delete closes it for good, which wakes the waiter.
  */
 #include <math.h>
 #include <pthread.h>
@@ -363,7 +363,7 @@ void Viewer_Close(int h)
 {
 	obj_t *v = viewer(h);
 	if (v)
-		close_refresh(v);
+		signal_refresh(v, 0);
 	done(0);
 }
 

@@ -646,7 +646,8 @@ namespace GpsShapeNET {
         private bool m_is_same_shape_type(gtShape shape) {
             if (shape == null) return false;
             bool val = false;            
-            // GetDatumGridTemplate adds a reference to the template it returns.
+            // GetDatumGridTemplate adds a reference to the template it returns; it is released
+            // once the types are compared.
             gtPosition pos1 = shape.GetDatumGridTemplate();
             if (pos1 == null) {
                 if (m_pTemplatePosition == null) val = true;
@@ -656,6 +657,7 @@ namespace GpsShapeNET {
                 if (this_grid != 0) { if (other_grid != 0) val = m_pTemplatePosition.IsSameGrid(pos1); }
                 else { if (other_grid == 0) val = m_pTemplatePosition.IsSameDatum(pos1); }
             }
+            if (pos1 != null && pos1.ReleaseObject() == 0) pos1.__dtor();
             return val;
         }
         /// <summary>
@@ -880,7 +882,7 @@ namespace GpsShapeNET {
                 int index = i + 1;
                 SetNodeIndex(index);
                 double next_x = GetX();
-                Area += (next_x - before_x) * y;
+                Area += (before_x - next_x) * y;
                 y = GetY();
                 before_x = x;
                 x = next_x;

@@ -14,6 +14,8 @@ namespace GpsViewNET
 	{
 		// the current number of maps
 		private static int iMapCount = 0;
+		// One generator for all maps, so two maps made in the same clock tick get different names.
+		private static System.Random rndObj = new System.Random();
 
 		private bool m_disposed;
 		private String m_text;
@@ -222,7 +224,6 @@ namespace GpsViewNET
 			if (m_handle != 0)
 			{
 				// random control name
-				System.Random rndObj = new System.Random();
 				// The control name given to the library is made unique per map with a random
 				// number. It is stored through the overridden Text, which keeps it only in m_text.
 				this.Text = "GpsView.Map " + rndObj.Next().ToString();
@@ -275,7 +276,8 @@ namespace GpsViewNET
 					m_error = null;
 				}
 
-				// destroy
+				// stop the worker thread and destroy
+				Terminated = true;
 				this.Close();
 				// Close runs before Viewer_Delete, so the worker is told to stop and the library
 				// map is closed before the handle is freed. Close itself passes m_check_disposed
@@ -293,6 +295,7 @@ namespace GpsViewNET
 			// Set after the release, so a second Dispose call, including one from the finalizer,
 			// does nothing.
 			m_disposed = true;
+			base.Dispose(disposing);
 		}
 
 		/// <summary>
@@ -307,12 +310,12 @@ namespace GpsViewNET
 			}
 		}
 
-		// Set when the map is closed so that the worker thread
+		// Set when the map is disposed so that the worker thread
 		// stops its loop.
 		private bool m_bTerminated;
 		private object m_syncObject;
 		/// <summary>
-		/// m_bTerminated is written by Close on the caller's thread and read by the worker. The
+		/// m_bTerminated is written by Dispose on the caller's thread and read by the worker. The
 		/// lock makes the new value visible across threads.
 		/// </summary>
 		private bool Terminated
@@ -664,8 +667,7 @@ namespace GpsViewNET
 			// check the handle before using it
 			m_check_disposed();
 
-			// stop the worker thread and close
-			Terminated = true;
+			// close; the worker thread goes on for the next map until Dispose
 			Viewer_Close(m_handle);
 		}
 
@@ -1281,9 +1283,8 @@ namespace GpsViewNET
 		private void m_runInvoke(object obj)
 		{
 			// The worker is queued only after construction succeeded. If the map is disposed
-			// before the pool runs it, this throws on the pool thread instead of entering the
-			// loop.
-			m_check_disposed();
+			// before the pool runs it, the worker ends at once.
+			if ( m_disposed ) return;
 
 			System.EventHandler v = new EventHandler(this.Map_OnInvoke);
 			System.EventHandler v2 = new EventHandler(this.Map_OnDrawComplete);
@@ -1291,10 +1292,10 @@ namespace GpsViewNET
 			// Viewer_GetRefreshObject.
 			Refresh refresh = new Refresh((int)obj);
 
-			// The loop runs on a thread-pool thread until Close sets Terminated. Each pass blocks
+			// The loop runs on a thread-pool thread until Dispose sets Terminated. Each pass blocks
 			// in Wait until the library signals that a redraw is due. Terminated is checked again
-			// after Wait because Close may have set it while this thread was blocked, and a closed
-			// map must not be redrawn.
+			// after Wait because Dispose may have set it while this thread was blocked, and a
+			// disposed map must not be redrawn.
 			while(!Terminated)
 			{
 				// wait for update
@@ -1311,17 +1312,17 @@ namespace GpsViewNET
 						// instead of letting the exception escape on a pool thread.
 						this.Invoke(v);
 						Thread.Sleep(0);
+
+						// trigger event after drawing has complete
+						if ( !Terminated && refresh.IsComplete && m_OnDrawComplete != null )
+						{
+							this.Invoke(v2);
+							Thread.Sleep(0);
+						}
 					}
 					catch
 					{
 						break;
-					}
-				
-					// trigger event after drawing has complete
-					if ( !Terminated && refresh.IsComplete && m_OnDrawComplete != null )
-					{
-						this.Invoke(v2);
-						Thread.Sleep(0);
 					}
 
 					// wait after update or cancel

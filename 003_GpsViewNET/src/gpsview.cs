@@ -711,14 +711,16 @@ namespace GpsViewNET {
 			m_pGtShape.LockObject();
 			gtPosition shapeTemplate = m_pGtShape.GetDatumGridTemplate();
 			bool pixelShape = m_pGtShape.GetPixelShape();
-			// When the state check fails, the shape's template reference is released here. The
-			// shape lock is released on both paths.
+			// The shape's template reference and the shape lock are released on both paths.
 			if (!m_check_state(shapeTemplate, position, pixelShape)) {
 				if (shapeTemplate != null && shapeTemplate.ReleaseObject() == 0) {
 					shapeTemplate.__dtor();
 				}
 				m_pGtShape.UnlockObject();
 			} else {
+				if (shapeTemplate != null && shapeTemplate.ReleaseObject() == 0) {
+					shapeTemplate.__dtor();
+				}
 				m_pGtShape.UnlockObject();
 				if (position == null) {
 					base.SetPosition(null);

@@ -274,7 +274,7 @@ namespace GpsViewNET
 	    public void __dtor()
 	    {
 		    System.GC.SuppressFinalize(this);
-		    this.Finalize();
+		    typeof(object).GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
 	    }
 
 	    /// <summary>

@@ -66,6 +66,8 @@ namespace GpsTools.Tests
                 map.Dispose();
                 Assert.True(Pump(() => IdleThreads() > idle));
                 Assert.Throws<ObjectDisposedException>(() => map.Update());
+                Assert.True(map.IsDisposed);
+                Assert.False(form.Controls.Contains(map));
             }
         }
 
@@ -145,14 +147,19 @@ namespace GpsTools.Tests
         }
 
         [Fact]
-        public void OpenOfAMissingFileThrowsTheLibrarysError()
+        public void OpenOfAMissingFileThrowsAndAClosedMapOpensAgain()
         {
             using (Form form = new Form())
             {
                 Map map = Show(form);
                 Exception e = Assert.Throws<Exception>(() => map.Open("/no/such/file.map"));
                 Assert.StartsWith("[10004] ", e.Message);
+                map.Close();
                 map.Open(typeof(MapTests).Assembly.Location);
+                bool drawn = false;
+                map.OnDrawComplete += (s, a) => drawn = true;
+                map.Update();
+                Assert.True(Pump(() => drawn));
             }
         }
     }
