@@ -9,8 +9,8 @@ namespace GpsToolsNET
 		/// The datum index is stored as Int16, so a Datum enum value outside the Int16 range is
 		/// truncated when cast.
 		/// </summary>
-		public Datum Datum {get{  Datum __gpstools_tmp__rval = (Datum)m_pCustomGrid.GetDatumInx();m_check_error();
-	return __gpstools_tmp__rval;} set{m_pCustomGrid.SetDatumInx((Int16)value);m_check_error();}}
+		public Datum Datum {get{  Datum result = (Datum)m_pCustomGrid.GetDatumInx();m_check_error();
+	return result;} set{m_pCustomGrid.SetDatumInx((Int16)value);m_check_error();}}
 		public CustomDatum CustomDatum { 
 	get{  gtCustomDatum pCustomDatum = m_pCustomGrid.GetCustomDatum();m_check_error();
 	CustomDatum cd;
@@ -26,18 +26,18 @@ namespace GpsToolsNET
 		m_pCustomGrid.SetCustomDatum(cd);
 		m_check_error();}
 		}
-		public Algorithm Algorithm {get{  Algorithm __gpstools_tmp__rval = (Algorithm)m_pCustomGrid.GetAlgorithm();m_check_error();
-	return __gpstools_tmp__rval;} set{m_pCustomGrid.SetAlgorithm((int)value);m_check_error();}} 
-		public double FalseEasting {get{double __gpstools_tmp__rval = m_pCustomGrid.GetFalseEasting();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetFalseEasting(value);m_check_error();}}
-		public double FalseNorthing {get{double __gpstools_tmp__rval = m_pCustomGrid.GetFalseNorthing();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetFalseNorthing(value);m_check_error();}}
+		public Algorithm Algorithm {get{  Algorithm result = (Algorithm)m_pCustomGrid.GetAlgorithm();m_check_error();
+	return result;} set{m_pCustomGrid.SetAlgorithm((int)value);m_check_error();}} 
+		public double FalseEasting {get{double result = m_pCustomGrid.GetFalseEasting();m_check_error();return result;} set{m_pCustomGrid.SetFalseEasting(value);m_check_error();}}
+		public double FalseNorthing {get{double result = m_pCustomGrid.GetFalseNorthing();m_check_error();return result;} set{m_pCustomGrid.SetFalseNorthing(value);m_check_error();}}
 		/// <summary>
 		/// Origin and standard-parallel angles are exchanged in decimal degrees.
 		/// </summary>
-		public double LongitudeOfOrigin {get{double __gpstools_tmp__rval = m_pCustomGrid.GetLongitudeOfOriginDecDeg();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetLongitudeOfOriginDecDeg(value);m_check_error();}}
-		public double LatitudeOfOrigin {get{double __gpstools_tmp__rval = m_pCustomGrid.GetLatitudeOfOriginDecDeg();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetLatitudeOfOriginDecDeg(value);m_check_error();}}
-		public double ScaleFactor {get{double __gpstools_tmp__rval = m_pCustomGrid.GetScaleFactor();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetScaleFactor(value);m_check_error();}}
-		public double LatitudeSP1 {get{double __gpstools_tmp__rval = m_pCustomGrid.GetLatitudeSP1DecDeg();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetLatitudeSP1DecDeg(value);m_check_error();}}
-		public double LatitudeSP2 {get{double __gpstools_tmp__rval = m_pCustomGrid.GetLatitudeSP2DecDeg();m_check_error();return __gpstools_tmp__rval;} set{m_pCustomGrid.SetLatitudeSP2DecDeg(value);m_check_error();}}		
+		public double LongitudeOfOrigin {get{double result = m_pCustomGrid.GetLongitudeOfOriginDecDeg();m_check_error();return result;} set{m_pCustomGrid.SetLongitudeOfOriginDecDeg(value);m_check_error();}}
+		public double LatitudeOfOrigin {get{double result = m_pCustomGrid.GetLatitudeOfOriginDecDeg();m_check_error();return result;} set{m_pCustomGrid.SetLatitudeOfOriginDecDeg(value);m_check_error();}}
+		public double ScaleFactor {get{double result = m_pCustomGrid.GetScaleFactor();m_check_error();return result;} set{m_pCustomGrid.SetScaleFactor(value);m_check_error();}}
+		public double LatitudeSP1 {get{double result = m_pCustomGrid.GetLatitudeSP1DecDeg();m_check_error();return result;} set{m_pCustomGrid.SetLatitudeSP1DecDeg(value);m_check_error();}}
+		public double LatitudeSP2 {get{double result = m_pCustomGrid.GetLatitudeSP2DecDeg();m_check_error();return result;} set{m_pCustomGrid.SetLatitudeSP2DecDeg(value);m_check_error();}}		
 
 		/// <summary>
 		/// Wraps an existing gtCustomGrid, sharing it rather than copying it.

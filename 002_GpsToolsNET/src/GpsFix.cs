@@ -19,8 +19,7 @@ namespace GpsToolsNET
             {
                 gtPosition p = m_pGpsFix.GetPosition();
                 m_check_error();
-                Position temp0 = new Position(p);
-                return temp0;
+                return new Position(p);
             }
         }
 
@@ -30,9 +29,9 @@ namespace GpsToolsNET
         {
             get
             {
-                Int32 temp0 = m_pGpsFix.GetFixType();
+                Int32 result = m_pGpsFix.GetFixType();
                 m_check_error();
-                return temp0;
+                return result;
             }
         }
         #endregion

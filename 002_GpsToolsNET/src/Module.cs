@@ -100,7 +100,7 @@ internal class Module
 	/// <summary>
 	/// The last handle given out by gtHandle.CreateNewHandle.
 	/// </summary>
-	public static int bl;
+	public static int last_handle;
 
 	public const double gtTrigAngle_HalfPi = 1.5707963267948966;
 	public const double gtTrigAngle_2Pi = 6.283185307179586;

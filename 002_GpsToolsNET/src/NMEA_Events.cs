@@ -13,15 +13,15 @@ namespace GpsToolsNET
     public delegate void OnQuality(Quality Quality);
     public delegate void OnComStatus(ComStatus ComStatus);
 
-    internal unsafe delegate void fpGeneric(void* dummy, gtNmeaSentence i1);
-    internal unsafe delegate void fpGGA(void* dummy, gtNmeaSentence i1);
-    internal unsafe delegate void fpGLL(void* dummy, gtNmeaSentence i1);
-    internal unsafe delegate void fpRMC(void* dummy, gtNmeaSentence i1);
-    internal unsafe delegate void fpGpsFix(void* dummy, gtGpsFix i1);
-    internal unsafe delegate void fpSatellites(void* dummy, gtSatellites i1);
-    internal unsafe delegate void fpMovement(void* dummy, gtMovement i1);
-    internal unsafe delegate void fpQuality(void* dummy, gtQuality i1);
-    internal unsafe delegate void fpComStatus(void* dummy, gtComStatus i1);
+    internal unsafe delegate void fpGeneric(void* dummy, gtNmeaSentence sentence);
+    internal unsafe delegate void fpGGA(void* dummy, gtNmeaSentence sentence);
+    internal unsafe delegate void fpGLL(void* dummy, gtNmeaSentence sentence);
+    internal unsafe delegate void fpRMC(void* dummy, gtNmeaSentence sentence);
+    internal unsafe delegate void fpGpsFix(void* dummy, gtGpsFix fix);
+    internal unsafe delegate void fpSatellites(void* dummy, gtSatellites satellites);
+    internal unsafe delegate void fpMovement(void* dummy, gtMovement movement);
+    internal unsafe delegate void fpQuality(void* dummy, gtQuality quality);
+    internal unsafe delegate void fpComStatus(void* dummy, gtComStatus status);
 
     public partial class NmeaGGA
     {

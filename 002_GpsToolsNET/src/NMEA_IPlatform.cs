@@ -158,8 +158,8 @@ namespace GpsToolsNET
         {
             // The counter is not locked, so handles created on two threads at once can collide
             // unless callers hold the static lock.
-            Module.bl += 1;
-            return Module.bl;
+            Module.last_handle += 1;
+            return Module.last_handle;
         }
     }
 

@@ -585,77 +585,77 @@ namespace GpsToolsNET
             this.m_check_err();
         }
 
-        internal unsafe void CallbackGeneric(void* dummy, gtNmeaSentence i1)
+        internal unsafe void CallbackGeneric(void* dummy, gtNmeaSentence sentence)
         {
             if ((this.m_OnGeneric != null) && !this.m_shutting_down)
             {
-                this.raise_Generic(new NmeaSentence(i1));
+                this.raise_Generic(new NmeaSentence(sentence));
             }
         }
 
-        internal unsafe void CallbackGGA(void* dummy, gtNmeaSentence i1)
+        internal unsafe void CallbackGGA(void* dummy, gtNmeaSentence sentence)
         {
             if ((this.m_OnGGA != null) && !this.m_shutting_down)
             {
                 // The engine's current datum is read at callback time, so a GGA event reflects the
                 // datum in force when the sentence arrives.
-                this.raise_GGA(new NmeaGGA(new gtNmeaGGA(i1, this.m_pEngine.GetGpsDatum())));
+                this.raise_GGA(new NmeaGGA(new gtNmeaGGA(sentence, this.m_pEngine.GetGpsDatum())));
             }
         }
 
-        internal unsafe void CallbackGLL(void* dummy, gtNmeaSentence i1)
+        internal unsafe void CallbackGLL(void* dummy, gtNmeaSentence sentence)
         {
             if ((this.m_OnGLL != null) && !this.m_shutting_down)
             {
-                this.raise_GLL(new NmeaGLL(new gtNmeaGLL(i1, this.m_pEngine.GetGpsDatum())));
+                this.raise_GLL(new NmeaGLL(new gtNmeaGLL(sentence, this.m_pEngine.GetGpsDatum())));
             }
         }
 
-        internal unsafe void CallbackRMC(void* dummy, gtNmeaSentence i1)
+        internal unsafe void CallbackRMC(void* dummy, gtNmeaSentence sentence)
         {
             if ((this.m_OnRMC != null) && !this.m_shutting_down)
             {
-                this.raise_RMC(new NmeaRMC(new gtNmeaRMC(i1, this.m_pEngine.GetGpsDatum())));
+                this.raise_RMC(new NmeaRMC(new gtNmeaRMC(sentence, this.m_pEngine.GetGpsDatum())));
             }
         }
 
-        internal unsafe void CallbackGpsFix(void* dummy, gtGpsFix i1)
+        internal unsafe void CallbackGpsFix(void* dummy, gtGpsFix fix)
         {
             if ((this.m_OnOnGpsFix != null) && !this.m_shutting_down)
             {
-                this.raise_OnGpsFix(new GpsFix(i1));
+                this.raise_OnGpsFix(new GpsFix(fix));
             }
         }
 
-        internal unsafe void CallbackSatellites(void* dummy, gtSatellites i1)
+        internal unsafe void CallbackSatellites(void* dummy, gtSatellites satellites)
         {
             if ((this.m_OnOnSatellites != null) && !this.m_shutting_down)
             {
-                this.raise_OnSatellites(new Satellites(i1));
+                this.raise_OnSatellites(new Satellites(satellites));
             }
         }
 
-        internal unsafe void CallbackMovement(void* dummy, gtMovement i1)
+        internal unsafe void CallbackMovement(void* dummy, gtMovement movement)
         {
             if ((this.m_OnOnMovement != null) && !this.m_shutting_down)
             {
-                this.raise_OnMovement(new Movement(i1));
+                this.raise_OnMovement(new Movement(movement));
             }
         }
 
-        internal unsafe void CallbackQuality(void* dummy, gtQuality i1)
+        internal unsafe void CallbackQuality(void* dummy, gtQuality quality)
         {
             if ((this.m_OnOnQuality != null) && !this.m_shutting_down)
             {
-                this.raise_OnQuality(new Quality(i1));
+                this.raise_OnQuality(new Quality(quality));
             }
         }
 
-        internal unsafe void CallbackComStatus(void* dummy, gtComStatus i1)
+        internal unsafe void CallbackComStatus(void* dummy, gtComStatus status)
         {
             if ((this.m_OnOnComStatus != null) && !this.m_shutting_down)
             {
-                this.raise_OnComStatus(new ComStatus(i1));
+                this.raise_OnComStatus(new ComStatus(status));
             }
         }
 

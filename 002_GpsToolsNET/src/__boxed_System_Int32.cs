@@ -3,5 +3,5 @@
 /// </summary>
 class __boxed_System_Int32
 {
-    public int gn;
+    public int value;
 }

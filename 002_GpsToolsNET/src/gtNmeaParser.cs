@@ -23,7 +23,7 @@ namespace GpsToolsNET
         volatile UInt16 m_sentence_end;             //indicates the end pointer for the last parsed sentence
         UInt16 m_buf_start;                         //indicates the start pointer for parse 
         UInt16 m_sentence_start;                    //indicates the start pointer for the last parsed sentence
-        bool m_checksum_manatory;                   //specifes if checksum is manatory
+        bool m_checksum_mandatory;                  //specifes if checksum is mandatory
 
 
         #endregion
@@ -70,7 +70,7 @@ namespace GpsToolsNET
 
             UInt16 i;
             Int32 r;
-            sbyte tem;
+            sbyte prev;
             sbyte c;
 
             // Skips bytes until a '$' starts a candidate sentence.
@@ -86,21 +86,21 @@ namespace GpsToolsNET
                 // is dropped. If the data runs out first, returns false and keeps m_buf_start at
                 // the '$' so the next Parse resumes once more data arrives.
                 i = m_buf_start;
-                tem = 0;
+                prev = 0;
                 while (true)
                 {
                     r = i % BUFSIZE;
                     if (r == m_buf_end % BUFSIZE)
                         return false;
                     c = m_buf[r];
-                    if ((tem == '\r') && (c == '\n'))
+                    if ((prev == '\r') && (c == '\n'))
                         break;
                     if (c == '$')
                     {
                         m_buf_start = i;
                     }
                     ++i;
-                    tem = c;
+                    prev = c;
                 }
                 if (m_check_checksum((Int16)m_buf_start))
                 {
@@ -186,7 +186,7 @@ namespace GpsToolsNET
 
         public void SetChecksumMandatory(bool v)
         {
-            m_checksum_manatory = v;
+            m_checksum_mandatory = v;
         }
         #endregion
 
@@ -198,33 +198,33 @@ namespace GpsToolsNET
         /// </summary>
         bool m_check_checksum(Int16 inx)
         {
-            UInt16 c;
+            UInt16 pos;
             UInt16 it;
             Int32 r;
             byte b1;
             byte b2;
             sbyte crc;
 
-            c = (UInt16)(inx + 1);
+            pos = (UInt16)(inx + 1);
             crc = 0;
 
-            r = c % BUFSIZE;
+            r = pos % BUFSIZE;
             sbyte char1 = m_buf[r];
-            c++;
+            pos++;
             if (char1 != '*')
             {
                 do
                 {
-                    if (char1 == '\r') return !m_checksum_manatory; // just in case no checksum
+                    if (char1 == '\r') return !m_checksum_mandatory; // just in case no checksum
                     crc = (sbyte)(char1 ^ crc);
-                    r = c % BUFSIZE;
+                    r = pos % BUFSIZE;
                     char1 = m_buf[r];
-                    c++;
+                    pos++;
                 }
                 while (char1 != '*');
             }
 
-            it = (UInt16)(c % BUFSIZE);
+            it = (UInt16)(pos % BUFSIZE);
             if (m_buf[it] >= '0' && m_buf[it] <= '9')
             {
                 b1 = (byte)(m_buf[it] - '0');
@@ -234,7 +234,7 @@ namespace GpsToolsNET
                 b1 = (byte)(m_buf[it] - 'A' + 10);
             }
 
-            r = (c + 1) % BUFSIZE;
+            r = (pos + 1) % BUFSIZE;
             if (m_buf[r] >= '0' && m_buf[r] <= '9')
             {
                 b2 = (byte)(m_buf[r] - '0');
@@ -244,18 +244,7 @@ namespace GpsToolsNET
                 b2 = (byte)(m_buf[r] - 'A' + 10);
             }
 
-            {
-                sbyte temp0;
-                if ((sbyte)(b1 * 16 + b2) == crc)
-                {
-                    temp0 = 1;
-                }
-                else
-                {
-                    temp0 = 0;
-                }
-                return temp0 != 0;
-            }
+            return (sbyte)(b1 * 16 + b2) == crc;
         }
 
         /// <summary>

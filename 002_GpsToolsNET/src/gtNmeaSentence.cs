@@ -565,12 +565,7 @@ namespace GpsToolsNET
             {
                 return new gtDateTime(this);
             }
-            DateTime l;
-            TimeSpan r = time_span.GetTimeSpanNET();
-            TimeSpan temp0 = r;
-            l = this.m_date_time.Add(temp0);
-            DateTime temp1 = l;
-            return new gtDateTime(temp1);
+            return new gtDateTime(this.m_date_time.Add(time_span.GetTimeSpanNET()));
         }
 
         public gtDateTime Substract(gtTimeSpan time_span)
@@ -579,12 +574,7 @@ namespace GpsToolsNET
             {
                 return new gtDateTime(this);
             }
-            DateTime l;
-            TimeSpan r = time_span.GetTimeSpanNET();
-            TimeSpan temp0 = r;
-            l = this.m_date_time.Subtract(temp0);
-            DateTime temp1 = l;
-            return new gtDateTime(temp1);
+            return new gtDateTime(this.m_date_time.Subtract(time_span.GetTimeSpanNET()));
         }
 
         public gtString ToString(Int32 frm)
@@ -633,16 +623,12 @@ namespace GpsToolsNET
 
         public static gtDateTime Now()
         {
-            DateTime l = DateTime.Now;
-            DateTime temp0 = l;
-            return new gtDateTime(temp0);
+            return new gtDateTime(DateTime.Now);
         }
 
         public static gtDateTime UTC()
         {
-            DateTime l = DateTime.UtcNow;
-            DateTime temp0 = l;
-            return new gtDateTime(temp0);
+            return new gtDateTime(DateTime.UtcNow);
         }
 
         /// <summary>
@@ -653,13 +639,7 @@ namespace GpsToolsNET
         {
             if ((first != null) && (last != null))
             {
-                TimeSpan l;
-                TimeSpan r = last.m_date_time.Subtract(first.m_date_time);
-                TimeSpan temp0;
-                TimeSpan temp1 = r;
-                temp0 = temp1;
-                l = temp0;
-                return (Int32)l.TotalSeconds;
+                return (Int32)last.m_date_time.Subtract(first.m_date_time).TotalSeconds;
             }
             return 0;
         }
@@ -670,16 +650,11 @@ namespace GpsToolsNET
         /// </summary>
         public static UInt32 Ticks()
         {
-            DateTime l, r;
             if (m_first_tick == 0)
             {
-                r = DateTime.Now;
-                DateTime temp0 = r;
-                m_first_tick = temp0.Ticks;
+                m_first_tick = DateTime.Now.Ticks;
             }
-            l = DateTime.Now;
-            DateTime temp1 = l;
-            return (UInt32)((temp1.Ticks - m_first_tick) / 10000);
+            return (UInt32)((DateTime.Now.Ticks - m_first_tick) / 10000);
         }
 
         public DateTime GetDateTimeNET()
@@ -701,7 +676,7 @@ namespace GpsToolsNET
             Int32 year = 1;
             double dtime;
             Int32 hour, minute, sec, msec;
-            double Sec;
+            double seconds;
 
             Int32 month = 1;
             Int32 day = 1;
@@ -731,28 +706,21 @@ namespace GpsToolsNET
 
                 hour = (Int32)(dtime * 0.0001);
                 minute = ((Int32)(dtime * 0.01)) % 100;
-                Sec = dtime - hour * 10000 - minute * 100;
-                sec = (Int32)Sec;
+                seconds = dtime - hour * 10000 - minute * 100;
+                sec = (Int32)seconds;
                 // The small bias keeps a fraction like .5, stored as .49999..., from truncating to
                 // 499 ms.
-                msec = (Int32)(((Sec - sec) * 1000) + 5E-06);
+                msec = (Int32)(((seconds - sec) * 1000) + 5E-06);
             }
-            DateTime t;
             // Out-of-range parts, such as a zero or missing day or month, throw here. They fall
             // back to a fixed marker date instead of propagating.
             try
             {
-                DateTime temp = default(DateTime);
-                temp = new DateTime(year, month, day, hour, minute, sec, msec);
-                ref DateTime temp0 = ref this.m_date_time;
-                temp0 = temp;
+                this.m_date_time = new DateTime(year, month, day, hour, minute, sec, msec);
             }
             catch
             {
-                t = default(DateTime);
-                t = new DateTime(1, 1, 1, 1, 1, 1, 1);
-                ref DateTime temp1 = ref this.m_date_time;
-                temp1 = t;
+                this.m_date_time = new DateTime(1, 1, 1, 1, 1, 1, 1);
             }
         }
     }
@@ -815,16 +783,16 @@ namespace GpsToolsNET
         public gtPosition GetPosition()
         {
             m_clear_err();
-            gtPosition temp0;
+            gtPosition copy;
             if (m_pPosition != null)
             {
-                temp0 = m_pPosition.Copy();
+                copy = m_pPosition.Copy();
             }
             else
             {
-                temp0 = null;
+                copy = null;
             }
-            return temp0;
+            return copy;
         }
 
         public gtPosition GetPositionNoCopy()

@@ -136,14 +136,14 @@ namespace GpsToolsNET
 
         public sbyte GetChar(int inx)
         {
-            sbyte num = 0;
+            sbyte ch = 0;
             if ((inx < this.Len()) && (inx >= 0))
             {
                 // Characters are narrowed to signed bytes, so anything outside ASCII loses its
                 // upper bits; an out-of-range index gives 0.
-                num = (sbyte) this.m_pString[inx];
+                ch = (sbyte) this.m_pString[inx];
             }
-            return num;
+            return ch;
         }
 
         public unsafe void CopyToArray(sbyte* dest, int len)
@@ -168,11 +168,10 @@ namespace GpsToolsNET
             // buffer.
             if (this.m_char_string == null)
             {
-                int index = this.Len();
-                long num3 = Module.@new((uint)(index + 1));
-                this.m_char_string = (sbyte*)num3;
-                this.m_char_string[index] = 0;
-                for (int i = 0; i < index; i++)
+                int length = this.Len();
+                this.m_char_string = (sbyte*)Module.@new((uint)(length + 1));
+                this.m_char_string[length] = 0;
+                for (int i = 0; i < length; i++)
                 {
                     this.m_char_string[i] = (sbyte) this.m_pString[i];
                 }

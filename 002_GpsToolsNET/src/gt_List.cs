@@ -491,17 +491,17 @@ namespace GpsToolsNET
 									// than the later one.
 									if(func.Compare(node1.obj,node3.obj) < 0)
 									{
-								gtObject tmp2 = node3.obj;
+								gtObject tmp = node3.obj;
 							node3.obj = node1.obj;
-									node1.obj = tmp2;
+									node1.obj = tmp;
 								}
 							}
 							else
 							{
 								if(func.Compare(node1.obj, node3.obj)>0){
-								gtObject tmp2 = node3.obj;
+								gtObject tmp = node3.obj;
 							node3.obj = node1.obj;
-									node1.obj = tmp2;
+									node1.obj = tmp;
 								}
 							}
 							node3  = node1;

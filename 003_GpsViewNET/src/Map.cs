@@ -394,10 +394,7 @@ namespace GpsViewNET
 				// check the handle before using it
 				m_check_disposed();
 
-				// get the handle
-				int pos = value.Handle;
-
-				Viewer_SetPosition(m_handle, pos);
+				Viewer_SetPosition(m_handle, value.Handle);
 
 				m_check_err();
 			}
@@ -1031,11 +1028,11 @@ namespace GpsViewNET
 		/// <summary>
 		/// Raise the object or map down event.
 		/// </summary>
-		private void Map_MouseDown(object p, System.Windows.Forms.MouseEventArgs e)
+		private void Map_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			Point objPoint = m_make_point(e);
 
-			object object_position = null;
+			GpsToolsNET.Position objPosition = null;
 			bool bObjectHandled = false;
 			bool bMapHandled = false;
 
@@ -1051,10 +1048,10 @@ namespace GpsViewNET
 
 					// get point position
 					int position = Viewer_Point2Position(m_handle, objPoint.m_handle);
-					object_position = position == 0 ? null : new GpsToolsNET.Position(position);
+					objPosition = position == 0 ? null : new GpsToolsNET.Position(position);
 
 					// on graphic object down
-					m_OnObjectDown(e.Button, 0, (GpsToolsNET.Position)object_position, objPoint, objObject);
+					m_OnObjectDown(e.Button, 0, objPosition, objPoint, objObject);
 					bObjectHandled = true;
 				}
 			}
@@ -1064,10 +1061,10 @@ namespace GpsViewNET
 			{
 				// get point position
 				int position = Viewer_Point2Position(m_handle, objPoint.m_handle);
-				object_position = position == 0 ? null :  new GpsToolsNET.Position(position);
+				objPosition = position == 0 ? null :  new GpsToolsNET.Position(position);
 				
 				// on map down
-                m_OnMouseDown(e.Button, 0, (GpsToolsNET.Position)object_position, objPoint);
+                m_OnMouseDown(e.Button, 0, objPosition, objPoint);
 				bMapHandled = true;
 			}
 			
@@ -1286,8 +1283,8 @@ namespace GpsViewNET
 			// before the pool runs it, the worker ends at once.
 			if ( m_disposed ) return;
 
-			System.EventHandler v = new EventHandler(this.Map_OnInvoke);
-			System.EventHandler v2 = new EventHandler(this.Map_OnDrawComplete);
+			System.EventHandler invokeHandler = new EventHandler(this.Map_OnInvoke);
+			System.EventHandler drawCompleteHandler = new EventHandler(this.Map_OnDrawComplete);
 			// The integer state is the refresh-object handle that the constructor got from
 			// Viewer_GetRefreshObject.
 			Refresh refresh = new Refresh((int)obj);
@@ -1310,13 +1307,13 @@ namespace GpsViewNET
 						// control may only be painted from that thread. If the control is gone or
 						// its handle is destroyed, Invoke throws. The catch ends the worker
 						// instead of letting the exception escape on a pool thread.
-						this.Invoke(v);
+						this.Invoke(invokeHandler);
 						Thread.Sleep(0);
 
 						// trigger event after drawing has complete
 						if ( !Terminated && refresh.IsComplete && m_OnDrawComplete != null )
 						{
-							this.Invoke(v2);
+							this.Invoke(drawCompleteHandler);
 							Thread.Sleep(0);
 						}
 					}
