@@ -174,7 +174,7 @@ namespace GpsToolsNET
 		{
 			// Only sentences whose command code is 1 are parsed; any other sentence leaves the
 			// current data unchanged.
-			if ((sentence != null) && (sentence.GetCmd() == 1)) {
+			if ((sentence != null) && (sentence.GetCmd() == gtNmeaSentence.CMD_RMC)) {
 				// All previous fix data is cleared first, so fields missing from the new sentence
 				// read as zero or null.
 				Close();
@@ -327,7 +327,7 @@ namespace GpsToolsNET
 			this.m_clear_err();
 			// Only sentences with command code 5 are filled in; other sentences are left
 			// unchanged.
-			if ((to_build != null) && (to_build.GetCmd() == 5)) {
+			if ((to_build != null) && (to_build.GetCmd() == gtNmeaSentence.CMD_GSA)) {
 
 				/* The HDOP value */
 				gtString HDOP_value = new gtString(m_HDOP,1);

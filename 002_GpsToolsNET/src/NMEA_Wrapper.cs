@@ -128,26 +128,21 @@ namespace GpsToolsNET
         /// </summary>
         public string Fields(short Index)
         {
-            string str;
             gtString val = this.m_pNmeaSentence.GetField(Index);
             // The error check runs before the null test, so a failing read reports its error
             // instead of quietly yielding null.
             this.m_check_error();
             if (val != null)
             {
-                str = val.TString();
-                return str;
+                return val.TString();
             }
-            str = null;
-            return str;
+            return null;
         }
 
         public void SetField(short Index, string Value)
         {
             gtString val = new gtString(Value);
-            // The short index is widened to int here, unlike GetField, which takes the short
-            // directly.
-            this.m_pNmeaSentence.SetField((int)Index, val);
+            this.m_pNmeaSentence.SetField(Index, val);
             this.m_check_error();
         }
 
@@ -165,16 +160,13 @@ namespace GpsToolsNET
         {
             get
             {
-                string str;
                 gtString val = this.m_pNmeaSentence.GetCmdStr();
                 this.m_check_error();
                 if (val != null)
                 {
-                    str = val.TString();
-                    return str;
+                    return val.TString();
                 }
-                str = null;
-                return str;
+                return null;
             }
             set
             {
@@ -188,16 +180,13 @@ namespace GpsToolsNET
         {
             get
             {
-                string str;
                 gtString val = this.m_pNmeaSentence.GetSentence();
                 this.m_check_error();
                 if (val != null)
                 {
-                    str = val.TString();
-                    return str;
+                    return val.TString();
                 }
-                str = null;
-                return str;
+                return null;
             }
             set
             {
@@ -221,16 +210,13 @@ namespace GpsToolsNET
             }
             get
             {
-                string str;
                 gtString val = this.m_pNmeaSentence.GetFullCmdStr();
                 this.m_check_error();
                 if (val != null)
                 {
-                    str = val.TString();
-                    return str;
+                    return val.TString();
                 }
-                str = null;
-                return str;
+                return null;
             }
         }
     }
@@ -397,62 +383,50 @@ namespace GpsToolsNET
         /// </summary>
         public GpsFix GetGpsFix(int Timeout, short FixType)
         {
-            GpsFix fix;
             this.m_check_disposed();
             gtGpsFix val = this.m_pEngine.GetGpsFix(Timeout, FixType);
             this.m_check_err();
             if (val != null)
             {
-                fix = new GpsFix(val);
-                return fix;
+                return new GpsFix(val);
             }
-            fix = null;
-            return fix;
+            return null;
         }
 
         public Satellites GetSatellites(int Timeout)
         {
-            Satellites satellites;
             this.m_check_disposed();
             gtSatellites val = this.m_pEngine.GetSatellites(Timeout);
             this.m_check_err();
             if (val != null)
             {
-                satellites = new Satellites(val);
-                return satellites;
+                return new Satellites(val);
             }
-            satellites = null;
-            return satellites;
+            return null;
         }
 
         public Movement GetMovement(int Timeout)
         {
-            Movement movement;
             this.m_check_disposed();
             gtMovement val = this.m_pEngine.GetMovement(Timeout);
             this.m_check_err();
             if (val != null)
             {
-                movement = new Movement(val);
-                return movement;
+                return new Movement(val);
             }
-            movement = null;
-            return movement;
+            return null;
         }
 
         public Quality GetQuality(int Timeout)
         {
-            Quality quality;
             this.m_check_disposed();
             gtQuality val = this.m_pEngine.GetQuality(Timeout);
             this.m_check_err();
             if (val != null)
             {
-                quality = new Quality(val);
-                return quality;
+                return new Quality(val);
             }
-            quality = null;
-            return quality;
+            return null;
         }
 
         public ComStatus GetComStatus()
@@ -693,10 +667,10 @@ namespace GpsToolsNET
             // Subscribe, unsubscribe and raise all lock the parser instance, so a handler cannot
             // be removed while that event is being raised.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnGeneric += (Generic)value; }
+            add { this.m_OnGeneric += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnGeneric -= (Generic)value; }
+            remove { this.m_OnGeneric -= value; }
         }
 
         /// <summary>
@@ -715,10 +689,10 @@ namespace GpsToolsNET
         public event GGA GGA
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnGGA += (GGA)value; }
+            add { this.m_OnGGA += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnGGA -= (GGA)value; }
+            remove { this.m_OnGGA -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -733,10 +707,10 @@ namespace GpsToolsNET
         public event GLL GLL
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnGLL += (GLL)value; }
+            add { this.m_OnGLL += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnGLL -= (GLL)value; }
+            remove { this.m_OnGLL -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -751,10 +725,10 @@ namespace GpsToolsNET
         public event RMC RMC
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnRMC += (RMC)value; }
+            add { this.m_OnRMC += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnRMC -= (RMC)value; }
+            remove { this.m_OnRMC -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -769,10 +743,10 @@ namespace GpsToolsNET
         public event OnGpsFix OnGpsFix
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnOnGpsFix += (OnGpsFix)value; }
+            add { this.m_OnOnGpsFix += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnOnGpsFix -= (OnGpsFix)value; }
+            remove { this.m_OnOnGpsFix -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -787,10 +761,10 @@ namespace GpsToolsNET
         public event OnSatellites OnSatellites
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnOnSatellites += (OnSatellites)value; }
+            add { this.m_OnOnSatellites += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnOnSatellites -= (OnSatellites)value; }
+            remove { this.m_OnOnSatellites -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -805,10 +779,10 @@ namespace GpsToolsNET
         public event OnMovement OnMovement
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnOnMovement += (OnMovement)value; }
+            add { this.m_OnOnMovement += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnOnMovement -= (OnMovement)value; }
+            remove { this.m_OnOnMovement -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -823,10 +797,10 @@ namespace GpsToolsNET
         public event OnQuality OnQuality
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnOnQuality += (OnQuality)value; }
+            add { this.m_OnOnQuality += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnOnQuality -= (OnQuality)value; }
+            remove { this.m_OnOnQuality -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -841,10 +815,10 @@ namespace GpsToolsNET
         public event OnComStatus OnComStatus
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { this.m_OnOnComStatus += (OnComStatus)value; }
+            add { this.m_OnOnComStatus += value; }
 
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { this.m_OnOnComStatus -= (OnComStatus)value; }
+            remove { this.m_OnOnComStatus -= value; }
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]

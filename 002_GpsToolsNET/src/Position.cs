@@ -215,8 +215,7 @@ namespace GpsToolsNET
             }
             set
             {
-                gtString str = new gtString(value);
-                this.m_gtPosition.SetZoneStr(str);
+                this.m_gtPosition.SetZoneStr(new gtString(value));
                 this.m_check_error();
             }
         }
@@ -463,8 +462,7 @@ namespace GpsToolsNET
         /// </summary>
         public Position(Position objPosition)
         {
-            gtPosition p = objPosition.GetGtPosition();
-            m_gtPosition = p.Copy();
+            m_gtPosition = objPosition.GetGtPosition().Copy();
         }
 
         public Position()

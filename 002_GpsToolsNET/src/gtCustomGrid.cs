@@ -96,7 +96,7 @@ namespace GpsToolsNET
         /// Only indices 1 to 28 are accepted. Anything else sets error 10003 and keeps the previous
         /// index.
         /// </summary>
-        public unsafe void SetDatumInx(short v)
+        public void SetDatumInx(short v)
         {
             m_clear_err();
 

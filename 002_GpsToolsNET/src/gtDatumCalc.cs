@@ -834,11 +834,9 @@ namespace GpsToolsNET
         /// </summary>
         private double m_lambert_t(double lat, double e)
         {
-            double x1n, x2n;
-            double b;
+            double x1n;
             double sinlat = System.Math.Sin(lat);
-            b = System.Math.Sin(lat);
-            x1n = System.Math.Pow((1 - sinlat * e) / (b * e + 1), (e * 0.5));
+            x1n = System.Math.Pow((1 - sinlat * e) / (sinlat * e + 1), (e * 0.5));
             return System.Math.Tan(0.7853981633974483 - (lat * 0.5)) / x1n;
         }
 

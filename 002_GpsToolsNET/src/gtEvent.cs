@@ -71,8 +71,7 @@ namespace GpsToolsNET
         /// </summary>
         public IntPtr GetNativeHandle()
         {
-            IntPtr handle = m_event.Handle;
-            return handle;
+            return m_event.Handle;
         }
 
         public ManualResetEvent GetNETObject()

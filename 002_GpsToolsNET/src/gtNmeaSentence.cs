@@ -264,7 +264,7 @@ namespace GpsToolsNET
                         {
                             m_fields_count++;
                         }
-                        i = (int)(i + 1);
+                        i = i + 1;
                     }
                     while (i < len);
                 }
@@ -332,7 +332,7 @@ namespace GpsToolsNET
             {
                 m_fields.Remove(inx);
             }
-            m_fields.Insert((gtObject)field);
+            m_fields.Insert(field);
             // Setting an index past the last one raises the count to that index. Gaps between the
             // two stay empty.
             m_fields_count = (m_fields_count > inx) ? m_fields_count : inx;

@@ -1067,7 +1067,7 @@ namespace GpsToolsNET
             m_long_degrees = (short)pos_dec;
             m_long_minutes = (short)((pos_dec - m_long_degrees) * 60.0);
             m_long_seconds = (pos_dec * 3600.0) -
-                (m_long_degrees * 3600.0) - ((double)m_long_minutes * 60.0);
+                (m_long_degrees * 3600.0) - (m_long_minutes * 60.0);
             m_long_seconds = m_long_seconds + 5E-4;
             m_long_seconds = (int)(m_long_seconds * 1000) * (0.001);
             if (m_long_seconds >= 60)
@@ -1133,15 +1133,15 @@ namespace GpsToolsNET
         /// </summary>
         private double m_trig_to_bearing(double v)
         {
-            v = 1.5707963267948966 - v;
+            v = Module.gtTrigAngle_HalfPi - v;
             if (v < 0.0)
-                v = v + 6.283185307179586;
-            return v * 57.29577951308232;
+                v = v + Module.gtTrigAngle_2Pi;
+            return v * Module.gtBearingAngle_To_Degrees;
         }
 
         private double m_bearing_to_trig(double v)
         {
-            return (1.5707963267948966 - (v * 0.017453292519943295));
+            return (Module.gtTrigAngle_HalfPi - (v * 0.017453292519943295));
         }
 
         /// <summary>
@@ -1152,12 +1152,12 @@ namespace GpsToolsNET
         {
             if (value > 3.141592653589793 || value < -3.141592653589793)
             {
-                value = value - ((int)(value * 0.15915494309189535) * 6.283185307179586);
+                value = value - ((int)(value * 0.15915494309189535) * Module.gtTrigAngle_2Pi);
             }
             if (value > 3.141592653589793)
-                value = value - 6.283185307179586;
+                value = value - Module.gtTrigAngle_2Pi;
             else if (value < -3.141592653589793)
-                value = value + 6.283185307179586;
+                value = value + Module.gtTrigAngle_2Pi;
             return value;
         }
 

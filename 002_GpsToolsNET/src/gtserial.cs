@@ -19,7 +19,7 @@ namespace GpsToolsNET
 
 			int err_num;
 			// The true flag asks PortName for the form CreateFile needs to open the device.
-			gtString port_name = PortName ((int)com_port, true);
+			gtString port_name = PortName (com_port, true);
 
 			// Share mode 0 opens the port exclusively, so a second open of the same port fails
 			// with access denied.
