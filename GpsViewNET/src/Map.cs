@@ -183,7 +183,7 @@ namespace GpsViewNET
 		[DllImport("GpsLibCE", EntryPoint = "Viewer_ZoomByBoundingBoxPosition")]
 		static extern int Viewer_ZoomByBoundingBoxPosition(int handle, int upperLeft, int lowerRight);
 		[DllImport("GpsLibCE", EntryPoint = "Viewer_ZoomByBoundingBoxDouble")]
-		static extern int Viewer_ZoomByBoundingBoxDouble(int handle, ref double minX, ref double maxX, ref double minY, ref double maxY, int DatumGridTemplat);
+		static extern int Viewer_ZoomByBoundingBoxDouble(int handle, ref double minX, ref double maxX, ref double minY, ref double maxY, int DatumGridTemplate);
 		[DllImport("GpsLibCE", EntryPoint = "Viewer_CancelUpdate")]
 		static extern void Viewer_CancelUpdate(int handle);
 		[DllImport("GpsLibCE", EntryPoint = "Viewer_Shutdown")]
